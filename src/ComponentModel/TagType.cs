@@ -1,0 +1,18 @@
+namespace Obnevio.BatchProcessor.ComponentModel
+{
+    /// <summary>
+    /// Represent Obnevio tag type.
+    /// </summary>
+    public enum TagType
+    {
+        /// <summary>
+        /// Represents the tag using the information icon.
+        /// </summary>
+        Information = 0,
+
+        /// <summary>
+        /// Represents the tag using the lock icon.
+        /// </summary>
+        Secure = 1
+    }
+}
