@@ -75,7 +75,8 @@ namespace Obnevio.BatchProcessor
             ConnectionValidationError_Windows = 208,
             ConnectionValidationError = 209,
             CouldNotCreateEntryPath = 210,
-            ProfileNameDuplication = 211;         
+            ProfileNameDuplication = 211,
+            ValidateFolderFailed = 214;         
         #endregion
 
         #region Error mapping
@@ -190,7 +191,7 @@ namespace Obnevio.BatchProcessor
                     int lineNumber = sf.GetFileLineNumber();
                     return new InvalidOperationException(ER.FormatErrorMessage((int)ErrorType.InvalidOperation,
                         GenericInvalidOperationWithInfo,
-                        mb.ReflectedType.Name, mb.Name, lineNumber));
+                        mb.ReflectedType.Assembly.GetName().Name, mb.ReflectedType.Name, mb.Name, lineNumber));
                 }
             }
             catch {}
@@ -243,7 +244,7 @@ namespace Obnevio.BatchProcessor
 
         internal static Exception NewObjectDisposedException(string objectName)
         {
-            return new IndexOutOfRangeException(ER.FormatErrorMessage((int)ErrorType.ObjectDisposed, (int)ER.ObjectDisposed,
+            return new ObjectDisposedException(objectName, ER.FormatErrorMessage((int)ErrorType.ObjectDisposed, (int)ER.ObjectDisposed,
                 objectName));
         }
 
@@ -302,7 +303,7 @@ namespace Obnevio.BatchProcessor
 
         internal static Exception NewNotImplementedException()
         {
-            return new NotSupportedException(ER.FormatErrorMessage((int)ErrorType.NotImplemented, (int)ER.NotImplemented));
+            return new NotImplementedException(ER.FormatErrorMessage((int)ErrorType.NotImplemented, (int)ER.NotImplemented));
         }
 
         internal static Exception NewWin32Exception(int error)
@@ -357,6 +358,7 @@ namespace Obnevio.BatchProcessor
             errorMapping.Add(ConnectionValidationError_Windows, Errors.ConnectionValidationError_Windows);
             errorMapping.Add(ConnectionValidationError, Errors.ConnectionValidationError);
             errorMapping.Add(ProfileNameDuplication, Errors.ProfileNameDuplication);
+            errorMapping.Add(ValidateFolderFailed, Errors.ValidateFolderFailed);
         }
         #endregion
     }

@@ -283,5 +283,14 @@ namespace Obnevio.BatchProcessor {
                 return ResourceManager.GetString("UnsupportedEntryType", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The folder &apos;{0}&apos; does not exist in the repository..
+        /// </summary>
+        internal static string ValidateFolderFailed {
+            get {
+                return ResourceManager.GetString("ValidateFolderFailed", resourceCulture);
+            }
+        }
     }
 }

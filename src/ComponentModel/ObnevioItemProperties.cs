@@ -25,8 +25,7 @@ namespace Obnevio.BatchProcessor.ComponentModel
         {
             // IdUnknown (-1) marks an item whose id has not been assigned.
             this.id = IdUnknown;
-            // The timestamp is taken in UTC at construction. It has no setter, and only
-            // ReadXmlProperties replaces it.
+            // The timestamp is taken in UTC at construction.
             this.timestamp = DateTime.UtcNow;
         }
 
@@ -117,6 +116,31 @@ namespace Obnevio.BatchProcessor.ComponentModel
             {
                 return timestamp;
             }
+            set
+            {
+                timestamp = value;
+            }
+        }
+
+        /// <summary>
+        /// The item as it was before a repository migration, or null.
+        /// </summary>
+        public ObnevioItemProperties OriginalItem { get; set; }
+
+        /// <summary>
+        /// Whether the item has been through a repository migration.
+        /// </summary>
+        public bool IsMigrated { get; set; }
+
+        /// <summary>
+        /// Orders items by name (ordinal), then by id; 0 exactly when Equals matches by name and id.
+        /// </summary>
+        public virtual int CompareTo(ObnevioItemProperties other)
+        {
+            if (other == null)
+                return 1;
+            int result = String.CompareOrdinal(name, other.name);
+            return result != 0 ? result : id.CompareTo(other.id);
         }
 
         /// <summary>
@@ -274,7 +298,7 @@ namespace Obnevio.BatchProcessor.ComponentModel
         /// </remarks>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return (name == null ? 0 : name.GetHashCode()) ^ id;
         }
         #region constants
 

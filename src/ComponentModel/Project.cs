@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using System.Windows.Forms;
@@ -376,6 +377,40 @@ namespace Obnevio.BatchProcessor.ComponentModel
            
         }
 
+        /// <summary>
+        /// Creates a copy of the given field, with its repository, user and time stamp.
+        /// </summary>
+        public FieldProperties(FieldProperties copy)
+            : base(copy.Name, copy.Id, copy.Repository, copy.User)
+        {
+            TimeStamp = copy.TimeStamp;
+            Rank = copy.Rank;
+            displayName = copy.displayName;
+            defaultValue = copy.defaultValue;
+            multiValued = copy.multiValued;
+            regex = copy.regex;
+            regexError = copy.regexError;
+            required = copy.required;
+            size = copy.size;
+            type = copy.type;
+            mask = copy.mask;
+            isFormField = copy.isFormField;
+            security = copy.security;
+            isParentFormField = copy.isParentFormField;
+            isRestricted = copy.isRestricted;
+            groupId = copy.groupId;
+            groupName = copy.groupName;
+            parentFormFieldIds = new HashSet<int>(copy.parentFormFieldIds);
+            if (copy.listValues != null)
+                listValues = new List<string>(copy.listValues);
+            validationErrors = new List<string>(copy.validationErrors);
+        }
+
+        /// <summary>
+        /// The position of the field in its template.
+        /// </summary>
+        public int Rank { get; set; }
+
         protected override void WriteXmlProperties(XmlWriter writer, IServiceProvider provider)
         {
             // A null default is written as an empty element, which reads back as an empty string,
@@ -628,6 +663,7 @@ namespace Obnevio.BatchProcessor.ComponentModel
             cloned.isParentFormField = this.isParentFormField;
             cloned.isRestricted = this.isRestricted;
             cloned.groupId = this.groupId;
+            cloned.Rank = this.Rank;
             // The clone shares the same ParentFormFieldIds set, so a change made through either
             // field shows in both.
             cloned.ParentFormFieldIds = this.ParentFormFieldIds;
@@ -947,6 +983,8 @@ namespace Obnevio.BatchProcessor.ComponentModel
                 do
                 {
                     string name = reader.GetAttribute("Name");
+                    FieldProperties field = this.templateProperties.GetFieldByName(name);
+                    FieldType fieldType = field != null ? field.Type : FieldType.String;
                     List<Object> values = new List<object>();
                     if (reader.ReadToDescendant("Value"))
                     {
@@ -966,8 +1004,13 @@ namespace Obnevio.BatchProcessor.ComponentModel
                             }
                             else
                             {
-                                string value = reader.ReadString();
-                                values.Add(value);
+                                // The hook reads through a subtree reader, so the reader ends on
+                                // the Value end tag however much of the element the hook reads.
+                                using (XmlReader valueReader = reader.ReadSubtree())
+                                {
+                                    valueReader.Read();
+                                    values.Add(ReadFieldDataReadFromXml(valueReader, name, fieldType, false));
+                                }
                             }
                         }
                         while (reader.ReadToNextSibling("Value"));
@@ -1011,6 +1054,57 @@ namespace Obnevio.BatchProcessor.ComponentModel
                 writer.WriteEndElement();
             }
             writer.WriteEndElement();
+        }
+
+        /// <summary>
+        /// Reads the text of one Value element; the reader stands on that element. Derived stores
+        /// decode or convert the value by its field type.
+        /// </summary>
+        protected virtual object ReadFieldDataReadFromXml(XmlReader reader, string invariantFieldName, FieldType fieldType, bool dataIsInvariant)
+        {
+            return reader.ReadString();
+        }
+
+        /// <summary>
+        /// Turns number, date and time text of the current culture into invariant text. Text that
+        /// does not parse, and other field types, are returned unchanged.
+        /// </summary>
+        protected static string ConvertLocalFieldDataToInvariant(string data, FieldType type)
+        {
+            if (string.IsNullOrEmpty(data))
+                return data;
+            CultureInfo local = CultureInfo.CurrentCulture;
+            CultureInfo invariant = CultureInfo.InvariantCulture;
+            long integer;
+            decimal number;
+            DateTime date;
+            switch (type)
+            {
+                case FieldType.Integer:
+                case FieldType.Short:
+                case FieldType.LongInteger:
+                    if (long.TryParse(data, NumberStyles.Integer | NumberStyles.AllowThousands, local, out integer))
+                        return integer.ToString(invariant);
+                    break;
+                case FieldType.Double:
+                case FieldType.Money:
+                    if (decimal.TryParse(data, NumberStyles.Number | NumberStyles.AllowCurrencySymbol, local, out number))
+                        return number.ToString(invariant);
+                    break;
+                case FieldType.Date:
+                    if (DateTime.TryParse(data, local, DateTimeStyles.None, out date))
+                        return date.ToString("d", invariant);
+                    break;
+                case FieldType.Time:
+                    if (DateTime.TryParse(data, local, DateTimeStyles.NoCurrentDateDefault, out date))
+                        return date.ToString("T", invariant);
+                    break;
+                case FieldType.DateTime:
+                    if (DateTime.TryParse(data, local, DateTimeStyles.None, out date))
+                        return date.ToString("G", invariant);
+                    break;
+            }
+            return data;
         }
 
         private static byte[] ReadBase64Content(XmlReader reader, int maxBytes)

@@ -13,6 +13,12 @@ namespace Obnevio.BatchProcessor.ComponentModel
         /// <summary>
         /// Represents the tag using the lock icon.
         /// </summary>
-        Secure = 1
+        Secure = 1,
+
+        // Other names the code uses for the same two types.
+        BasicTag = Information,
+        Regular = Information,
+        SecureTag = Secure,
+        Secured = Secure
     }
 }

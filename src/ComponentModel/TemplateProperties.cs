@@ -46,6 +46,25 @@ namespace Obnevio.BatchProcessor.ComponentModel
         public string DisplayName { get; set; }
 
         /// <summary>
+        /// Gets or sets the name of the template's default field.
+        /// </summary>
+        public string DefaultFieldName { get; set; }
+
+        /// <summary>
+        /// The names of the fields that the template itself requires.
+        /// </summary>
+        public List<string> TemplateRequiredFields { get; } = new List<string>();
+
+        /// <summary>
+        /// Takes the fields of the given template, and whether it was initialized.
+        /// </summary>
+        public void AssignFields(TemplateProperties template)
+        {
+            Fields = template.Fields;
+            isInitialized = template.isInitialized;
+        }
+
+        /// <summary>
         /// Gets or sets if the template is read only.
         /// </summary>
         public bool IsReadOnly
@@ -150,6 +169,8 @@ namespace Obnevio.BatchProcessor.ComponentModel
                         }
                         reader.ReadEndElement();
                     }
+                    else
+                        reader.Skip();
                 }
 
                 if (reader.NodeType == XmlNodeType.EndElement)
