@@ -21,9 +21,10 @@ namespace Obnevio.BatchProcessor.ComponentModel
         /// </summary>
         private string currentCalendarType = SupportedCalendars.Default.ToString();
         /// <summary>
-        /// This US-English Gregorian calendar serves both Default and any key that is not found.
+        /// This Gregorian calendar serves both Default and any key that is not found. It is the
+        /// localized type, the only Gregorian one that en-US accepts on every runtime.
         /// </summary>
-        private Calendar defaultCalendar = new GregorianCalendar(GregorianCalendarTypes.USEnglish);
+        private Calendar defaultCalendar = new GregorianCalendar();
         private CultureInfo lfCulture;
         private Dictionary<string, Calendar> calendarCache = new Dictionary<string, Calendar>();
         private Dictionary<string, string> calendarNames = new Dictionary<string, string>();

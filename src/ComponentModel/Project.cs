@@ -480,13 +480,13 @@ namespace Obnevio.BatchProcessor.ComponentModel
             else
                 security = FieldSecurity.MaintenanceRequired | FieldSecurity.UserRequired | FieldSecurity.DocumentManagerRequired;
 
-            reader.Read();
             // GroupId is read only when the reader is on it. Otherwise groupId keeps its current
             // value.
             if (reader.Name == "GroupId")
             {
                 groupId = reader.ReadElementContentAsInt();
             }
+            reader.Read();
 
             // Always replaced with a new list, so listValues is never null after a read, even when
             // empty.
@@ -1109,8 +1109,12 @@ namespace Obnevio.BatchProcessor.ComponentModel
 
         private static byte[] ReadBase64Content(XmlReader reader, int maxBytes)
         {
+            // Read through a subtree reader, so the reader ends on the Value end tag as after a
+            // text value, however much of the content is read.
+            using (XmlReader valueReader = reader.ReadSubtree())
             using (System.IO.MemoryStream stream = new System.IO.MemoryStream())
             {
+                valueReader.Read();
                 byte[] chunk = new byte[4096];
                 int remaining = maxBytes;
                 int read;
@@ -1118,11 +1122,13 @@ namespace Obnevio.BatchProcessor.ComponentModel
                 // reads 4096, 4096, then 1808. A shorter content ends the loop early when a read
                 // returns 0.
                 while (remaining > 0 &&
-                    (read = reader.ReadElementContentAsBase64(chunk, 0, Math.Min(chunk.Length, remaining))) > 0)
+                    (read = valueReader.ReadElementContentAsBase64(chunk, 0, Math.Min(chunk.Length, remaining))) > 0)
                 {
                     stream.Write(chunk, 0, read);
                     remaining -= read;
                 }
+                // Content past maxBytes is read and dropped, which also ends the element.
+                while (valueReader.ReadElementContentAsBase64(chunk, 0, chunk.Length) > 0) { }
                 return stream.ToArray();
             }
         }

@@ -341,10 +341,10 @@ namespace LFSO110Lib
     /// </summary>
     public class LFLocaleClass : LFLocale
     {
-        private static readonly Dictionary<string, string> CalendarCultures = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        private static readonly Dictionary<string, string> CalendarCultures = new Dictionary<string, string>
         {
             { "islamic-saudi", "ar-SA" }, { "islamic-civil", "ar-SA" }, { "hebrew", "he-IL" }, { "japanese", "ja-JP" },
-            { "persian", "fa-IR" }, { "roc", "zh-TW" }, { "buddhist", "th-TH" }, { "chinese", "zh-CN" }, { "gregorian", "en-US" }
+            { "persian", "fa-IR" }, { "roc", "zh-TW" }, { "buddhist", "th-TH" }, { "gregorian", "en-US" }
         };
 
         private readonly CultureInfo culture;
@@ -355,7 +355,14 @@ namespace LFSO110Lib
 
         internal LFLocaleClass(string localeName, string timeZoneId)
         {
-            culture = string.IsNullOrEmpty(localeName) ? CultureInfo.CurrentCulture : CultureInfo.GetCultureInfo(localeName);
+            try
+            {
+                culture = string.IsNullOrEmpty(localeName) ? CultureInfo.CurrentCulture : CultureInfo.GetCultureInfo(localeName);
+            }
+            catch (CultureNotFoundException)
+            {
+                throw LfError.Cr(LfError.InvalidOperation, "Unknown locale: " + localeName);
+            }
             this.timeZoneId = string.IsNullOrEmpty(timeZoneId) ? TimeZoneInfo.Local.Id : timeZoneId;
             calendarType = CalendarTypeOf(culture.Calendar);
             format = culture.DateTimeFormat;
@@ -365,24 +372,28 @@ namespace LFSO110Lib
         public string Name { get { return culture.Name; } }
         public string TimeZoneID { get { return timeZoneId; } }
 
+        /// <summary>
+        /// Setting it formats with that calendar; when the culture does not offer it, the calendar's home
+        /// culture is used with this culture's patterns.
+        /// </summary>
         public string CalendarType
         {
             get { return calendarType; }
             set
             {
                 string type = string.IsNullOrEmpty(value) ? "gregorian" : value.ToLowerInvariant();
-                DateTimeFormatInfo dtf = (DateTimeFormatInfo)culture.DateTimeFormat.Clone();
-                Calendar calendar = culture.OptionalCalendars.FirstOrDefault(c => CalendarTypeOf(c) == type);
-                if (calendar != null)
+                if (!CalendarCultures.ContainsKey(type))
+                    throw LfError.Cr(LfError.InvalidOperation, "Unsupported calendar type: " + value);
+                Calendar calendar = NewCalendar(type);
+                var dtf = (DateTimeFormatInfo)culture.DateTimeFormat.Clone();
+                try
                 {
                     dtf.Calendar = calendar;
                 }
-                else
+                catch (ArgumentOutOfRangeException)
                 {
-                    string native;
-                    if (!CalendarCultures.TryGetValue(type, out native))
-                        throw new ArgumentException("Unknown calendar type: " + value);
-                    DateTimeFormatInfo other = (DateTimeFormatInfo)CultureInfo.GetCultureInfo(native).DateTimeFormat.Clone();
+                    var other = (DateTimeFormatInfo)CultureInfo.GetCultureInfo(CalendarCultures[type]).DateTimeFormat.Clone();
+                    other.Calendar = calendar;
                     other.ShortDatePattern = dtf.ShortDatePattern;
                     other.ShortTimePattern = dtf.ShortTimePattern;
                     other.DateSeparator = dtf.DateSeparator;
@@ -413,11 +424,25 @@ namespace LFSO110Lib
             }
         }
 
+        private static Calendar NewCalendar(string type)
+        {
+            switch (type)
+            {
+                case "islamic-saudi": return new UmAlQuraCalendar();
+                case "islamic-civil": return new HijriCalendar();
+                case "hebrew": return new HebrewCalendar();
+                case "japanese": return new JapaneseCalendar();
+                case "persian": return new PersianCalendar();
+                case "roc": return new TaiwanCalendar();
+                case "buddhist": return new ThaiBuddhistCalendar();
+                default: return new GregorianCalendar();
+            }
+        }
+
         private static string CalendarTypeOf(Calendar calendar)
         {
             if (calendar is UmAlQuraCalendar) return "islamic-saudi";
             if (calendar is HijriCalendar) return "islamic-civil";
-            if (calendar is ChineseLunisolarCalendar) return "chinese";
             if (calendar is HebrewCalendar) return "hebrew";
             if (calendar is JapaneseCalendar) return "japanese";
             if (calendar is PersianCalendar) return "persian";

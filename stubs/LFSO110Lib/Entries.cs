@@ -64,13 +64,18 @@ namespace LFSO110Lib
             }
         }
 
+        internal void CheckAlive()
+        {
+            GC.KeepAlive(Live);
+        }
+
         /// <summary>Throws unless this session may change the entry now.</summary>
-        internal LfNode Writable(Access_Right right)
+        internal LfNode Writable()
         {
             LfNode node = Live;
             if (node.IsLocked && node.LockOwner != Conn)
                 throw LfError.Cr(LfError.ObjectLocked, "The entry is locked by another session: " + node.FullPath);
-            if (!node.Allows(Conn.User, right))
+            if (!node.Allows(Conn.User, Access_Right.FAR_WRITE))
                 throw LfError.Cr(LfError.AccessDenied, "Access denied: " + node.FullPath);
             return node;
         }
@@ -83,14 +88,17 @@ namespace LFSO110Lib
             if (parent == null || parent.Node == null)
                 throw new ArgumentNullException("parentFolder");
             LFConnectionClass conn = parent.Conn;
-            LfNode folder = parent.Writable(Access_Right.FAR_WRITE);
+            LfNode folder = parent.Live;
+            if (!folder.Allows(conn.User, Access_Right.FAR_WRITE))
+                throw LfError.Cr(LfError.AccessDenied, "Access denied: " + folder.FullPath);
             if (folder.Kind != LfKind.Folder)
                 throw LfError.Cr(LfError.InvalidOperation, "The parent is not a folder: " + folder.FullPath);
             name = (name ?? string.Empty).Trim();
             if (name.Length == 0 || name.IndexOfAny(InvalidNameChars) >= 0)
                 throw LfError.Cr(LfError.InvalidName, "Invalid entry name: '" + name + "'");
-            if (volume != null && !volume.Acl.Allows(conn.User, Access_Right.FAR_WRITE))
-                throw LfError.Cr(LfError.AccessDenied, "Access denied to volume " + volume.Name);
+            LfVolume target = kind == LfKind.Document ? volume ?? folder.EffectiveVolume() : null;
+            if (target != null && !target.Acl.Allows(conn.User, Access_Right.FAR_WRITE))
+                throw LfError.Cr(LfError.AccessDenied, "Access denied to volume " + target.Name);
 
             lock (LfStore.Sync)
             {
@@ -104,11 +112,8 @@ namespace LFSO110Lib
                 LfNode node = folder.Repository.AddNode(folder, unique, kind);
                 node.Owner = conn.User.Name;
                 node.LockOwner = conn;
-                if (kind == LfKind.Document)
-                {
-                    node.Volume = volume ?? folder.EffectiveVolume();
-                    node.Versioned = node.VersioningInherited();
-                }
+                node.Volume = target;
+                node.Versioned = kind == LfKind.Document && node.VersioningInherited();
                 Node = node;
                 Conn = conn;
             }
@@ -224,7 +229,7 @@ namespace LFSO110Lib
 
         public void Update()
         {
-            LfNode node = Writable(Access_Right.FAR_WRITE);
+            LfNode node = Writable();
             lock (LfStore.Sync)
             {
                 if (comment != null)
@@ -240,14 +245,14 @@ namespace LFSO110Lib
 
         public void LockObject(Lock_Type lockType)
         {
-            LfNode node = Writable(Access_Right.FAR_WRITE);
+            LfNode node = Writable();
             lock (LfStore.Sync)
                 node.LockOwner = Conn;
         }
 
         public void Delete()
         {
-            LfNode node = Writable(Access_Right.FAR_WRITE);
+            LfNode node = Writable();
             lock (LfStore.Sync)
                 node.Repository.Remove(node);
         }
@@ -379,7 +384,7 @@ namespace LFSO110Lib
         /// <summary>Every tag added must be one the user may apply.</summary>
         public void Update()
         {
-            LfNode node = entry.Writable(Access_Right.FAR_WRITE);
+            LfNode node = entry.Writable();
             foreach (var pair in tags)
             {
                 if (!node.Tags.Any(p => p.Key == pair.Key) && !pair.Key.AuthorizedFor(entry.Conn.User))
