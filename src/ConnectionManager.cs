@@ -428,7 +428,7 @@ namespace Obnevio.BatchProcessor
                       {
                         if (item.Connection.ID != 0)
                         {
-                          Obnevio.Project.BaseProject.ShowErrorMessage(ER.NewException(204, ex, item.Connection.ID));
+                          Obnevio.Project.BaseProject.ShowErrorMessage(ER.NewException(204, ex, ex.Message));
                         }
                       }
                       // The item is marked deleted even when Terminate threw. That way a failing
@@ -464,6 +464,19 @@ namespace Obnevio.BatchProcessor
         // The timer restarts only while running. After ShutDown no further passes are scheduled.
         callbackTimer.Enabled = isRunning;
       }
+    }
+
+    public delegate void ValidationCallback(int progress);
+
+    /// <summary>
+    ///   Logs in with the given information on a session of its own and ends it again; the
+    ///   callback gets 0, 25, 50, 75 and 100. A failed login throws (LFSOException for the
+    ///   repository's errors).
+    /// </summary>
+    public static bool Validate(ConnectionInfo info, ValidationCallback callback)
+    {
+      return new ComponentModel.LFSO92.Lfso92Connection().Validate(info,
+        callback == null ? null : new ComponentModel.LFSO92.Lfso92Connection.ValidationCallback(callback));
     }
 
     [CLSCompliant(false)]

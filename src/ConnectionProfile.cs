@@ -14,6 +14,7 @@ namespace Obnevio.BatchProcessor
     using System.Xml.Schema;
     using System.Xml.Serialization;
     using System.Data;
+    using System.Security.Cryptography;
     using DataException = System.Data.DataException;
 
     using Obnevio.BatchProcessor.UI;
@@ -36,7 +37,7 @@ namespace Obnevio.BatchProcessor
     /// </remarks>
     [TypeConverter(typeof(SortableTypeConverter))]
     [Editor(typeof(Obnevio.BatchProcessor.ComponentModel.Design.ConnectionProfileTypeEditor), typeof(UITypeEditor))]
-    [EditControl(typeof(ConnectionInfoEditControl), false)]
+    [EditControl(typeof(RepositoryInfoControl), false)]
     [Serializable()]
     public class ConnectionProfile : IXmlSerializable, IComparable<ConnectionProfile>
     {
@@ -56,6 +57,8 @@ namespace Obnevio.BatchProcessor
         private string connectionProfile;
         private Guid activeDirectoryId;
         private string applicationName;
+        private bool useSSL;
+        private bool requireLogin;
 
         /// <summary>
         /// Notification of the connection profile's values changing.
@@ -74,6 +77,16 @@ namespace Obnevio.BatchProcessor
             this.connectionProfile = string.Empty;
             this.useWindowsAuthentication = false;
             this.user = string.Empty;
+        }
+
+        /// <summary>
+        /// Construct a new, empty ConnectionProfile.
+        /// </summary>
+        /// <param name="requireLogin">If true the user must log in each session.</param>
+        public ConnectionProfile(bool requireLogin)
+            : this()
+        {
+            this.requireLogin = requireLogin;
         }
 
         /// <summary>
@@ -120,6 +133,8 @@ namespace Obnevio.BatchProcessor
             this.connectionProfile = copy.connectionProfile;
             this.useWindowsAuthentication = copy.useWindowsAuthentication;
             this.user = copy.user;
+            this.useSSL = copy.useSSL;
+            this.requireLogin = copy.requireLogin;
             this.AssignPassword(copy);
         }
 
@@ -415,6 +430,40 @@ namespace Obnevio.BatchProcessor
         }
 
         /// <summary>
+        /// Returns or sets whether the connection to the server uses SSL.
+        /// </summary>
+        [Browsable(false)]
+        [DefaultValue(false)]
+        public bool UseSSL
+        {
+            get { return this.useSSL; }
+            set { this.useSSL = value; }
+        }
+
+        /// <summary>
+        /// Returns or sets whether the user must log in each session rather than use the stored password.
+        /// </summary>
+        [Browsable(false)]
+        [DefaultValue(false)]
+        public bool RequireLogin
+        {
+            get { return this.requireLogin; }
+            set { this.requireLogin = value; }
+        }
+
+        /// <summary>
+        /// Returns the text that names how the profile logs in: the user name, or Windows Authentication.
+        /// </summary>
+        public string AuthenticationDisplayText()
+        {
+            if (this.useWindowsAuthentication || string.IsNullOrEmpty(this.user))
+            {
+                return Resources.WindowsAuthenticationDisplayName;
+            }
+            return this.user;
+        }
+
+        /// <summary>
         /// Returns the simple connection profile name as opposed to the fully qualified ProfileName
         /// the simple profile name does not contain the profile type keys
         /// </summary>
@@ -466,15 +515,17 @@ namespace Obnevio.BatchProcessor
             this.connectionProfile = cp.connectionProfile;
             this.useWindowsAuthentication = cp.useWindowsAuthentication;
             this.applicationName = cp.applicationName;
+            this.useSSL = cp.useSSL;
+            this.requireLogin = cp.requireLogin;
         }
 
         /// <summary>
         /// Gets the XML schema definition that describes the structure of the ConnectionProfile XML.
         /// </summary>
-        /// <returns>Not supported; an exception is thrown.</returns>
+        /// <returns>Null, as IXmlSerializable asks.</returns>
         public XmlSchema GetSchema()
         {
-            throw ER.NewNotImplementedException();
+            return null;
         }
 
         /// <summary>
@@ -484,7 +535,106 @@ namespace Obnevio.BatchProcessor
         /// <param name="reader">XmlReader stream from which the XmlSerializer was configured to execute the deserialization.</param>
         public void ReadXml(XmlReader reader)
         {
-            throw ER.NewNotImplementedException();
+            // The reader starts on the ConnectionProfile element and ends after its end tag.
+            bool empty = reader.IsEmptyElement;
+            reader.ReadStartElement(SR.ConnectionProfile);
+            if (empty)
+            {
+                return;
+            }
+            while (reader.MoveToContent() == XmlNodeType.Element)
+            {
+                if (reader.Name == SR.ProfileName)
+                {
+                    this.connectionProfile = reader.ReadElementContentAsString();
+                }
+                else if (reader.Name == SR.ConnectionInfo)
+                {
+                    this.ReadConnectionInfo(reader);
+                }
+                else if (reader is XmlTextReader)
+                {
+                    this.OnReadCustomElements((XmlTextReader)reader);
+                }
+                else
+                {
+                    reader.Skip();
+                }
+            }
+            reader.ReadEndElement();
+        }
+
+        private void ReadConnectionInfo(XmlReader reader)
+        {
+            bool empty = reader.IsEmptyElement;
+            reader.ReadStartElement(SR.ConnectionInfo);
+            if (empty)
+            {
+                return;
+            }
+            while (reader.MoveToContent() == XmlNodeType.Element)
+            {
+                switch (reader.Name)
+                {
+                    case SR.Server:
+                        this.server = reader.ReadElementContentAsString();
+                        break;
+                    case SR.Repository:
+                        this.repository = reader.ReadElementContentAsString();
+                        break;
+                    case SR.User:
+                        this.user = reader.ReadElementContentAsString();
+                        break;
+                    case SR.WA:
+                        this.useWindowsAuthentication = reader.ReadElementContentAsBoolean();
+                        break;
+                    case nameof(UseSSL):
+                        this.useSSL = reader.ReadElementContentAsBoolean();
+                        break;
+                    case nameof(RequireLogin):
+                        this.requireLogin = reader.ReadElementContentAsBoolean();
+                        break;
+                    case nameof(ApplicationName):
+                        this.applicationName = reader.ReadElementContentAsString();
+                        break;
+                    case SR.Password:
+                        this.password = ReadPassword(reader);
+                        break;
+                    default:
+                        reader.Skip();
+                        break;
+                }
+            }
+            reader.ReadEndElement();
+        }
+
+        /// <summary>
+        /// Decrypts the CipherValue inside the password element. A value that cannot be decrypted,
+        /// such as one written by another Windows user, reads as an empty password.
+        /// </summary>
+        private static SecureString ReadPassword(XmlReader reader)
+        {
+            SecureString result = new SecureString();
+            using (XmlReader subtree = reader.ReadSubtree())
+            {
+                if (subtree.ReadToDescendant(SR.CipherValue))
+                {
+                    try
+                    {
+                        byte[] cipher = Convert.FromBase64String(subtree.ReadElementContentAsString());
+                        result.Value = Encoding.UTF8.GetString(ProtectedData.Unprotect(cipher, Encoding.UTF8.GetBytes(key), DataProtectionScope.CurrentUser));
+                    }
+                    catch (CryptographicException)
+                    {
+                    }
+                    catch (FormatException)
+                    {
+                    }
+                }
+            }
+            // The subtree reader leaves the outer reader on the password's end tag.
+            reader.Read();
+            return result;
         }
 
         /// <summary>
@@ -494,7 +644,8 @@ namespace Obnevio.BatchProcessor
         /// <param name="xmlReader">The xmlReader stream from which the profile is deserialized.</param>
         protected virtual void OnReadCustomElements(XmlTextReader xmlReader)
         {
-            throw ER.NewNotImplementedException();
+            // The base profile has no custom elements; unknown ones are passed over.
+            xmlReader.Skip();
         }
 
         /// <summary>
@@ -504,7 +655,43 @@ namespace Obnevio.BatchProcessor
         /// <param name="writer">XmlWriter stream from which the XmlSerializer was configured to execute the serialization.</param>
         public void WriteXml(XmlWriter writer)
         {
-            throw ER.NewNotImplementedException();
+            writer.WriteStartElement(SR.ConnectionProfile);
+            writer.WriteElementString(SR.ProfileName, this.connectionProfile);
+            writer.WriteStartElement(SR.ConnectionInfo);
+            writer.WriteElementString(SR.Server, this.server);
+            writer.WriteElementString(SR.Repository, this.repository);
+            writer.WriteElementString(SR.User, this.user);
+            writer.WriteElementString(SR.WA, XmlConvert.ToString(this.useWindowsAuthentication));
+            writer.WriteElementString(nameof(UseSSL), XmlConvert.ToString(this.useSSL));
+            writer.WriteElementString(nameof(RequireLogin), XmlConvert.ToString(this.requireLogin));
+            if (this.applicationName != null)
+            {
+                writer.WriteElementString(nameof(ApplicationName), this.applicationName);
+            }
+
+            // The password is written only encrypted, with the current Windows user's data
+            // protection key, in the form of an XML encryption element.
+            string plain = this.password.Decrypt();
+            if (this.SavePassword && !string.IsNullOrEmpty(plain))
+            {
+                byte[] cipher = ProtectedData.Protect(Encoding.UTF8.GetBytes(plain), Encoding.UTF8.GetBytes(key), DataProtectionScope.CurrentUser);
+                writer.WriteStartElement(SR.Password);
+                writer.WriteAttributeString(SR.TypeAttr, SR.EncryptionProvider);
+                writer.WriteStartElement(SR.EncryptedData);
+                writer.WriteAttributeString(SR.TypeAttr, SR.XML_EncType);
+                writer.WriteStartElement(SR.CipherData);
+                writer.WriteElementString(SR.CipherValue, Convert.ToBase64String(cipher));
+                writer.WriteEndElement();
+                writer.WriteEndElement();
+                writer.WriteEndElement();
+            }
+            writer.WriteEndElement();
+
+            if (writer is XmlTextWriter)
+            {
+                this.OnWriteCustomElements((XmlTextWriter)writer);
+            }
+            writer.WriteEndElement();
         }
 
         /// <summary>
@@ -514,7 +701,6 @@ namespace Obnevio.BatchProcessor
         /// <param name="writer">The xmlReader stream to which the profile is serialized.</param>
         protected virtual void OnWriteCustomElements(XmlTextWriter writer)
         {
-            throw ER.NewNotImplementedException();
         }
 
         /// <summary>
@@ -529,6 +715,7 @@ namespace Obnevio.BatchProcessor
             // AppName is set only for a non-empty applicationName; otherwise ConnectionInfo keeps
             // its own default.
             var retval = new ConnectionInfo(this.Server, this.Repository, this.User, this.password, this.WindowsAuthentication);
+            retval.UseSSL = this.useSSL;
             if (!string.IsNullOrEmpty(this.applicationName))
             {
                 retval.AppName = this.applicationName;
@@ -549,7 +736,7 @@ namespace Obnevio.BatchProcessor
             // Unlike the parameterless overload, this one always sets AppName, even to null or
             // empty.
             return new ConnectionInfo(this.Server, this.Repository, this.User, this.password, this.WindowsAuthentication)
-            { AppName = applicationName };
+            { AppName = applicationName, UseSSL = this.useSSL };
         }
 
         /// <summary>
@@ -564,7 +751,7 @@ namespace Obnevio.BatchProcessor
         public virtual ConnectionInfo ToConnectionInfo(string applicationName, bool readOnly)
         {
             return new ConnectionInfo(this.Server, this.Repository, this.User, this.password, this.WindowsAuthentication)
-            { AppName = applicationName, ReadOnly = readOnly };
+            { AppName = applicationName, ReadOnly = readOnly, UseSSL = this.useSSL };
         }
 
         /// <summary>
@@ -628,6 +815,35 @@ namespace Obnevio.BatchProcessor
             // string.CompareTo is culture-sensitive, so the sort order can differ from the ordinal
             // == matching the manager uses.
             return this.ProfileName.CompareTo(other.ProfileName);
+        }
+
+        /// <summary>
+        /// Profiles are equal when they connect the same way: same server, repository, user,
+        /// password and authentication. Names are compared only when both profiles have one, so a
+        /// profile rebuilt from a login panel equals the named profile it came from.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            ConnectionProfile other = obj as ConnectionProfile;
+            if (other == null)
+            {
+                return false;
+            }
+            if (!string.IsNullOrEmpty(this.connectionProfile) && !string.IsNullOrEmpty(other.connectionProfile)
+                && this.connectionProfile != other.connectionProfile)
+            {
+                return false;
+            }
+            return this.server == other.server && this.repository == other.repository && this.user == other.user
+                && this.password.Decrypt() == other.password.Decrypt()
+                && this.useWindowsAuthentication == other.useWindowsAuthentication
+                && this.useSSL == other.useSSL && this.requireLogin == other.requireLogin;
+        }
+
+        /// <inheritdoc />
+        public override int GetHashCode()
+        {
+            return (this.server + "\\" + this.repository + "\\" + this.user).GetHashCode();
         }
 
         /// <inheritdoc />

@@ -7,6 +7,13 @@ namespace Obnevio.BatchProcessor.Utils
     }
 }
 
+namespace Obnevio.BatchProcessor.Utils102
+{
+    internal static class NamespaceAnchor
+    {
+    }
+}
+
 namespace Obnevio.BatchProcessor.Detail
 {
     internal static class NamespaceAnchor

@@ -17,7 +17,7 @@ namespace Obnevio.BatchProcessor.ComponentModel
             return base.ToString();
         }
         public bool LeaveOpen;
-        public Detail.ConnectionInfo Info;
+        public ConnectionInfo Info;
         public IConnection Connection;
 
         internal object itemLock;

@@ -42,7 +42,7 @@ namespace Obnevio.BatchProcessor.ComponentModel
         /// <param name="isSecure"></param>
         /// <param name="displayName"></param>
         /// <returns></returns>
-        public static TagProperties Create(int id, string name, string description, bool isSecure, string displayName)
+        public static TagProperties Create(int id, string name, string description, bool isSecure, string displayName = null)
         {
             return new TagProperties()
             {

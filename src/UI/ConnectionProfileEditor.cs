@@ -87,7 +87,7 @@ namespace Obnevio.BatchProcessor.UI
 				}
 				else
 				{
-					e.Cancel = !connectionProfileManager.ValidateUserName(tbProfileName.Text);
+					e.Cancel = !connectionProfileManager.ValidateUserName(Environment.UserName + "__@" + tbProfileName.Text);
 				}
 			}
 			if (e.Cancel)

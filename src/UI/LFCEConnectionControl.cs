@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using Obnevio.BatchProcessor.ComponentModel;
-using Obnevio.BatchProcessor.ComponentModel.LFSO90;
+using Lfso90Connection = Obnevio.BatchProcessor.ComponentModel.LFSO92.Lfso92Connection;
 using Obnevio.ComponentModel;
 using Obnevio.Project;
 using LFSO110Lib;
@@ -792,10 +792,12 @@ namespace Obnevio.BatchProcessor.UI
     }
 
     /// <summary>
-    /// Clicking refresh does nothing.
+    /// Clicking refresh reloads the LF metadata of a valid connection.
     /// </summary>
     private void uxRefresh_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
     {
+      if (IsValid)
+        RefreshLFMetadata();
     }
 
     /// <summary>

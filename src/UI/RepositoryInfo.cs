@@ -169,7 +169,7 @@ namespace Obnevio.BatchProcessor.UI
                 // Errors are shown, not rethrown, so leaving the server box never throws.
                 // lastSelectedServer is already updated, so leaving again with the same server
                 // does not retry.
-                BaseProject.ShowErrorMessage(ER.NewException(ERCodes.CANNOT_GET_REPOSITORY_LIST, ex));
+                BaseProject.ShowErrorMessage(ER.NewException(ER.FailedToLoadServerList, ex, ex.Message));
             }
         }
 
@@ -177,8 +177,8 @@ namespace Obnevio.BatchProcessor.UI
         {
             // Modifier and Tab keys return early, so tabbing through the box keeps the stored
             // password.
-            if (e.KeyCode == Keys.Control
-                || e.KeyCode == Keys.Shift
+            if (e.KeyCode == Keys.ControlKey
+                || e.KeyCode == Keys.ShiftKey
                 || e.KeyCode == Keys.Tab)
             {
                 // Short circuit if just moving the cursor
@@ -233,7 +233,7 @@ namespace Obnevio.BatchProcessor.UI
             }
             catch (LFSOException lfsex)
             {
-                System.Exception ex = ER.NewException(ERCodes.CANNOT_ESTABLISH_SESSION, lfsex, lfsex.Message);
+                System.Exception ex = ER.NewException(ER.ConnectionValidationError, lfsex, lfsex.Message);
                 RtlMessageBox.ShowError(this, ex.Message, ProductName);
                 BaseProject.ShowErrorMessage(ex);
                 this.HasBeenValidated = false;
@@ -244,13 +244,13 @@ namespace Obnevio.BatchProcessor.UI
                 // reported as CANNOT_ESTABLISH_SESSION with the exception text.
                 if (win32ex.ErrorCode == HRESULT_MAX_SESSIONS_REACHED)
                 {
-                    System.Exception ex = ER.NewException(ERCodes.CANNOT_ESTABLISH_NEW_SESSION, win32ex);
+                    System.Exception ex = ER.NewException(ER.ConnectionValidationError, win32ex, win32ex.Message);
                     RtlMessageBox.ShowError(this, ex.Message, ProductName);
                     BaseProject.ShowErrorMessage(ex);
                 }
                 else
                 {
-                    System.Exception ex = ER.NewException(ERCodes.CANNOT_ESTABLISH_SESSION, win32ex, win32ex.Message);
+                    System.Exception ex = ER.NewException(ER.ConnectionValidationError, win32ex, win32ex.Message);
                     RtlMessageBox.ShowError(this, ex.Message, ProductName);
                     BaseProject.ShowErrorMessage(ex);
                 }
@@ -259,7 +259,7 @@ namespace Obnevio.BatchProcessor.UI
             catch (System.Exception ex)
             {
                 this.HasBeenValidated = false;
-                System.Exception ex2 = ER.NewException(ERCodes.CANNOT_ESTABLISH_SESSION, ex, ex.Message);
+                System.Exception ex2 = ER.NewException(ER.ConnectionValidationError, ex, ex.Message);
                 RtlMessageBox.ShowError(this, ex2.Message, ProductName);
                 BaseProject.ShowErrorMessage(ex2);
             }

@@ -265,7 +265,7 @@ public partial class RepositoryInfoControl : UserControl
 		}
 		catch (Exception ex)
 		{
-			Project.BaseProject.ShowErrorMessage(ER.NewException(ERROR.ERR_FAIL, ex));
+			Project.BaseProject.ShowErrorMessage(ER.NewException(ER.FailedToLoadServerList, ex, ex.Message));
 		}
 
 		// Runs after a failure too, so the list still gets a selection and a height.
@@ -318,7 +318,7 @@ public partial class RepositoryInfoControl : UserControl
 			profile.Repository = cbRepository.Text;
 			profile.Server = cbServer.Text;
 
-			Obnevio.Connection.ConnectionInfo conInfo = profile.ToConnectionInfo(BatchProcessor.Properties.Resources.ApplicationName);
+			ConnectionInfo conInfo = profile.ToConnectionInfo(BatchProcessor.Properties.Resources.ApplicationName);
 			ComponentModel.LFSO92.Lfso92Connection lfsoConnection = new ComponentModel.LFSO92.Lfso92Connection(conInfo);
 			ComponentModel.LFSO92.Lfso92Connection.ValidationCallback validationCallbackDelegate = new ComponentModel.LFSO92.Lfso92Connection.ValidationCallback(Progress);
 
@@ -330,7 +330,7 @@ public partial class RepositoryInfoControl : UserControl
 		}
 		catch (LFSOException ex)
 		{
-			Exception lfEx = ER.NewException(ERROR.ERR_FAIL_LOGIN, ex, ex.Message);
+			Exception lfEx = ER.NewException(ER.ConnectionValidationError, ex, ex.Message);
 			errorDetails = lfEx.Message;
 		}
 		catch (System.ComponentModel.Win32Exception ex)
@@ -339,18 +339,18 @@ public partial class RepositoryInfoControl : UserControl
 			// errors are shown as login failures with the full exception text.
 			if (ex.ErrorCode == -2147467259)
 			{
-				Exception ex2 = ER.NewException(ERROR.ERR_CANNOT_CONNECT_TO_SERVER, ex);
+				Exception ex2 = ER.NewException(ER.ConnectionValidationError, ex, ex.Message);
 				errorDetails = ex2.Message;
 			}
 			else
 			{
-				Exception ex2 = ER.NewException(ERROR.ERR_FAIL_LOGIN, ex, ex.Message);
+				Exception ex2 = ER.NewException(ER.ConnectionValidationError, ex, ex.Message);
 				errorDetails = ex2.ToString();
 			}
 		}
 		catch (Exception ex)
 		{
-			Exception ex2 = ER.NewException(ERROR.ERR_FAIL_LOGIN, ex, ex.Message);
+			Exception ex2 = ER.NewException(ER.ConnectionValidationError, ex, ex.Message);
 			errorDetails = ex2.ToString();
 		}
 

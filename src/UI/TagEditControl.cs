@@ -25,8 +25,8 @@ namespace Obnevio.BatchProcessor.UI
         /// </summary>
         private void SubscribeToFocusEvents()
         {
-            this.GotFocus += new EventHandler(TagEditControl_GotFocus);
-            this.LostFocus += new EventHandler(TagEditControl_LostFocus);
+            base.GotFocus += new EventHandler(TagEditControl_GotFocus);
+            base.LostFocus += new EventHandler(TagEditControl_LostFocus);
 
             uxTag.GotFocus += new EventHandler(TagEditControl_GotFocus);
             uxTag.LostFocus += new EventHandler(TagEditControl_LostFocus);

@@ -137,6 +137,14 @@ namespace LFSO110Lib
             }
         }
 
+        /// <summary>Locks the entry for this session; 9045 while another session holds it.</summary>
+        public void LockObject(Lock_Type lockType)
+        {
+            LfNode node = Writable();
+            lock (LfStore.Sync)
+                node.LockOwner = Conn;
+        }
+
         /// <summary>Releases this session's lock; a lock of another live session stays.</summary>
         public void UnlockObject()
         {
@@ -241,13 +249,6 @@ namespace LFSO110Lib
                 node.Modified = DateTime.Now;
             }
             comment = null;
-        }
-
-        public void LockObject(Lock_Type lockType)
-        {
-            LfNode node = Writable();
-            lock (LfStore.Sync)
-                node.LockOwner = Conn;
         }
 
         public void Delete()

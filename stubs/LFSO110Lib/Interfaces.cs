@@ -248,6 +248,7 @@ namespace LFSO110Lib
         bool IsLocked { get; }
         ILFTagData TagData { get; }
         ILFEffectiveRights EffectiveRights { get; }
+        void LockObject(Lock_Type lockType);
         void UnlockObject();
     }
 
@@ -274,7 +275,6 @@ namespace LFSO110Lib
         ILFVolume Volume { get; }
         ILFDocumentPages Pages { get; }
         ILFVersionControlInfo VersionControlInfo { get; }
-        void LockObject(Lock_Type lockType);
         void Update();
         void Delete();
         void Dispose();

@@ -331,7 +331,8 @@ namespace LFSO110Lib
         {
             string path = Environment.GetEnvironmentVariable("LFSO_REPOSITORY");
             if (string.IsNullOrEmpty(path))
-                path = Path.Combine(Path.GetDirectoryName(typeof(LfStore).Assembly.Location), "repository.xml");
+                // CodeBase is where the assembly was loaded from, also when test runners shadow-copy it.
+                path = Path.Combine(Path.GetDirectoryName(new Uri(typeof(LfStore).Assembly.CodeBase).LocalPath), "repository.xml");
             return path;
         }
 
@@ -502,6 +503,8 @@ namespace LFSO110Lib
                 node.Versioned = Bool(child, "versioned");
                 if (child.HasAttribute("volume"))
                     node.Volume = repo.FindVolume(Attr(child, "volume"));
+                if (kind == LfKind.Document && node.Volume == null)
+                    node.Volume = node.EffectiveVolume();
                 if (child.HasAttribute("template"))
                     node.Template = repo.FindTemplate(Attr(child, "template"));
                 LoadAcl(node.Acl, child);

@@ -76,8 +76,12 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
                     return provider;
                 }
             }
-            // Unlike the repository provider, the connectionInfo argument is ignored here and only
-            // the stored info is used.
+            // As for the repository provider, a connection info passed as an argument takes
+            // priority over the stored one.
+            if (connectionInfo != null)
+            {
+                return new TrusteeInfoProvider(new Lfso92Connection(connectionInfo));
+            }
             if (this.info == null)
             {
                 return new TrusteeInfoProvider(new Lfso92Connection());

@@ -33,6 +33,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
         private List<TemplateProperties> templateCache;
         private IFieldFactory fieldFactory;
         private List<TagProperties> tagsCache;
+        private const int FieldNotFoundErrorCode = 9016;
 
         public DocumentClassInfoProvider(Lfso92Connection internalConnection)
         {
@@ -200,9 +201,8 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
         }
 
         /// <summary>
-        /// Results are cached project-wide under "Template:" plus the display name, so two
-        /// templates sharing a display name also share one cache entry. The fieldValues argument
-        /// only affects the first build; later calls return the cached copy unchanged.
+        /// Results are cached project-wide per repository, user and template Id. The fieldValues
+        /// argument only affects the first build; later calls return the cached copy unchanged.
         /// </summary>
         public TemplateProperties RetrieveFullTemplate(TemplateProperties templateInfo, bool getEditableFields, bool getCreatableFields, FieldValueStore fieldValues = null)
         {
@@ -215,7 +215,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
             }
 
             IDataStore dataStore = this.GetDataStore();
-            string dataStoreKey = string.Format("Template:{0}", templateInfo.DisplayName);
+            string dataStoreKey = string.Format("Template:{0}:{1}:{2}", this.RepositoryName, this.internalConnection.UserName, templateInfo.Id);
 
             if (dataStore.ContainsData(dataStoreKey))
             {
@@ -224,7 +224,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
 
             // A null result means the template could not be retrieved after retries; callers
             // receive null rather than an exception.
-            var templateObj = this.GetObject<LFSO110Lib.ILFTemplate>(this.GetTemplate, templateInfo, CrErrorEnum.LFCR_E_PSET_NOT_FOUND);
+            var templateObj = GetObject<LFSO110Lib.ILFTemplate>(this.GetTemplate, templateInfo, CrErrorEnum.LFCR_E_PSET_NOT_FOUND);
             if (templateObj != null)
             {
                 TemplateProperties templateProps = new TemplateProperties();
@@ -260,7 +260,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
             if (lfTemplate != null)
             {
                 IDataStore dataStore = this.GetDataStore();
-                string dataStoreKey = string.Format("Template:{0}", templateInfo.DisplayName);
+                string dataStoreKey = string.Format("Template:{0}:{1}:{2}", this.RepositoryName, this.internalConnection.UserName, lfTemplate.ID);
 
                 TemplateProperties templateProps = new TemplateProperties();
                 this.PopulateTemplateProperties(lfTemplate, templateProps, getEditableFields, getCreatableFields, null);
@@ -317,21 +317,117 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
 
         /// <summary>
         /// Gets a collection of FieldProperties for a Repository Connection.
-        /// This property throws a NotImplementedException.
         /// </summary>
         public IEnumerable<FieldProperties> Fields
         {
-            get { throw ER.NewNotImplementedException(); }
+            get { return BuildFieldList(); }
         }
 
         /// <summary>
-        /// Updates FieldProperties based on the Repository
-        /// and the data in FieldProperties.
-        /// This method throws a NotImplementedException.
+        /// Uses the lite population: no rights, no list values, no default-value token migration,
+        /// and no progress events.
+        /// </summary>
+        private IEnumerable<FieldProperties> BuildFieldList()
+        {
+            List<FieldProperties> result = new List<FieldProperties>();
+            try
+            {
+                LFSO110Lib.ILFCollection fields = internalConnection.Repository.GetAllTemplateFields();
+                // LFSO collections are 1-based; index Count is the last item.
+                for (int i = 1; i <= fields.Count; i++)
+                {
+                    LFSO110Lib.ILFTemplateField field = (LFSO110Lib.ILFTemplateField) fields[i];
+                    FieldProperties fp = PopulateFieldPropertiesLite(field);
+                    result.Add(fp);
+                }
+            }
+            catch (Exception ex)
+            {
+                // Shows the error to the user and then rethrows, so callers still have to handle
+                // it.
+                BaseProject.ShowErrorMessage(ex);
+                throw;
+            }
+            return result;
+        }
+
+        private FieldProperties PopulateFieldPropertiesLite(LFSO110Lib.ILFTemplateField templateField)
+        {
+            FieldType type = Field_TypeToFieldType(templateField.Type);
+            FieldProperties field = FieldFactory.CreateTemplateField(type);
+            field.Name = templateField.Name;
+            field.Id = templateField.ID;
+            field.Repository = internalConnection.Repository.Name;
+            field.User = internalConnection.UserName;
+            field.Size = templateField.Size;
+            field.RegexError = templateField.RegexError;
+            field.Regex = templateField.Regex;
+            field.IsRequired = templateField.Required;
+            field.IsMultiValued = templateField.MultiValued;
+            field.DefaultValue = templateField.Default;
+            field.Type = type;
+            return field;
+        }
+
+        /// <summary>
+        /// Unlike the volume and template refresh, a found field is always fully re-read. All three
+        /// change flags are set whether or not anything actually differed.
         /// </summary>
         public UpdateResult<FieldProperties> UpdateField(FieldProperties field)
         {
-            throw ER.NewNotImplementedException();
+            LFSO110Lib.ILFDatabase lFDatabase = internalConnection.Repository;
+            Exception storedException = null;
+            UpdateResults updateResult = UpdateResults.NoChange;
+            UpdateProperties retriveProperties = UpdateProperties.None;
+            // Throwaway progress counter. The same variable is passed as both current and total
+            // because the progress from this call is ignored.
+            int both = 0;
+            int errorCode;
+            if (field.Id != -1)
+            {
+                try
+                {
+                    LFSO110Lib.ILFTemplateField lfTemplate = lFDatabase.GetTemplateFieldByID(field.Id);
+                    field.Name = lfTemplate.Name;
+                    FieldType fieldType = Field_TypeToFieldType(lfTemplate.Type);
+                    // Fills the caller's field object in place. Its Type becomes the repository's
+                    // type, but the object's runtime class is not replaced.
+                    PopulateFieldProperties(lfTemplate, ref both, ref both, fieldType, field);
+                    updateResult |= UpdateResults.PropertyChanged;
+                    updateResult |= UpdateResults.NameChanged;
+                    updateResult |= UpdateResults.IdChanged;
+                    return new UpdateResult<FieldProperties>(field, updateResult, retriveProperties);
+                }
+                catch (Exception e)
+                {
+                    storedException = e;
+                }
+            }
+            // ID did not match or the ID was -1.
+
+            try
+            {
+                LFSO110Lib.ILFTemplateField lfTemplate = lFDatabase.GetTemplateFieldByName(field.Name);
+                FieldType fieldType = Field_TypeToFieldType(lfTemplate.Type);
+                PopulateFieldProperties(lfTemplate, ref both, ref both, fieldType, field);
+                updateResult |= UpdateResults.PropertyChanged;
+                updateResult |= UpdateResults.NameChanged;
+                updateResult |= UpdateResults.IdChanged;
+                return new UpdateResult<FieldProperties>(field, updateResult, retriveProperties);
+            }
+            catch(COMException) { /* not found */ }
+
+            if (storedException is COMException lfe && LFSOException.IsLFSOException(lfe))
+            {
+                errorCode = new LFSOException(lfe).ErrorCode;
+                if (errorCode == FieldNotFoundErrorCode)
+                {
+                    updateResult |= UpdateResults.DoesNotExist;
+                    return new UpdateResult<FieldProperties>(field, updateResult, retriveProperties);
+                }
+            }
+            return new UpdateResult<FieldProperties>(field, storedException);
+
         }
 
         private void LogStuff(string message)
@@ -366,7 +462,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
                 return fieldIds;
             }
 
-            var templateObj = this.GetObject<LFSO110Lib.ILFTemplate>(this.GetTemplate, template, CrErrorEnum.LFCR_E_PSET_NOT_FOUND);
+            var templateObj = GetObject<LFSO110Lib.ILFTemplate>(this.GetTemplate, template, CrErrorEnum.LFCR_E_PSET_NOT_FOUND);
             if (templateObj != null)
             {
                 this.LogStuff(String.Format("{0} UpdateFormFields 2: {1}, {2}", DateTime.Now.ToLongTimeString(), updatedField.Name, sw.ElapsedMilliseconds));
@@ -455,6 +551,124 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
         }
 
         #endregion Tags
+
+        #region LinkTypes
+
+        public IEnumerable<LinkProperties> LinkTypes
+        {
+            get
+            {
+                return BuildLinkTypeList();
+            }
+        }
+
+        private IEnumerable<LinkProperties> BuildLinkTypeList()
+        {
+            List<LinkProperties> result = new List<LinkProperties>();
+            try
+            {
+                LFSO110Lib.ILFCollection fields = internalConnection.Repository.GetAllLinkTypes();
+                for (int i = 1; i <= fields.Count; i++)
+                {
+                    LFSO110Lib.ILFLinkType field = (LFSO110Lib.ILFLinkType)fields[i];
+                    var fp = new LinkProperties(field.ID, field.SourceName, field.TargetName);
+                    fp.User = internalConnection.UserName;
+                    fp.Repository = internalConnection.DatabaseName;
+                    result.Add(fp);
+                }
+            }
+            catch (Exception ex)
+            {
+                BaseProject.ShowErrorMessage(ex);
+                throw;
+            }
+            return result;
+        }
+        #endregion
+
+        #region Stamps
+        public IEnumerable<StampProperties> Stamps
+        {
+            get { return BuildStampsList(); }
+        }
+
+        /// <summary>
+        /// On any failure, shows the error and returns null. The id overload returns an empty
+        /// StampProperties instead.
+        /// </summary>
+        public StampProperties RetrieveFullStamp(string stampName)
+        {
+            try
+            {
+                var commonStamp = internalConnection.Repository.GetPublicStampByName(stampName);
+                return InternalRetrieveFullStamp(commonStamp);
+            }
+            catch (Exception ex)
+            {
+                BaseProject.ShowErrorMessage(ex);
+            }
+            return null;
+        }
+
+        public StampProperties RetrieveFullStamp(int stampId)
+        {
+            try
+            {
+                LFSO110Lib.LFCommonStamp commonStamp = internalConnection.Repository.GetPublicStampByID(stampId);
+
+                return InternalRetrieveFullStamp(commonStamp);
+            }
+            catch (Exception ex)
+            {
+                BaseProject.ShowErrorMessage(ex);
+            }
+            return new StampProperties();
+        }
+
+        private StampProperties InternalRetrieveFullStamp(LFSO110Lib.ILFCommonStamp commonStamp)
+        {
+            return new StampProperties
+            {
+                Id = commonStamp.ID,
+                Name = commonStamp.Name,
+                Repository = internalConnection.DatabaseName,
+                User = internalConnection.UserName,
+                ImageBytes = (byte[])commonStamp.Data,
+            };
+        }
+
+        private IEnumerable<StampProperties> BuildStampsList()
+        {
+            try
+            {
+                LFSO110Lib.ILFCollection stamps = internalConnection.Repository.GetAllPublicStamps();
+                List<StampProperties> returnValue = new List<StampProperties>();
+                for (int i = 1; i <= stamps.Count; i++)
+                {
+                    LFSO110Lib.LFCommonStamp stamp = (LFSO110Lib.LFCommonStamp)stamps[i];
+                    // Lists only stamps whose Data1 is the empty string. Null is not equal to it
+                    // here and is skipped.
+                    if (stamp.Data1 == string.Empty)
+                    {
+                        StampProperties properties = new StampProperties();
+                        properties.Id = stamp.ID;
+                        properties.Name = stamp.Name;
+                        properties.Repository = internalConnection.DatabaseName;
+                        properties.User = internalConnection.UserName;
+                        returnValue.Add(properties);
+                    }
+                }
+                return returnValue;
+            }
+            catch (Exception exception)
+            {
+                // Unlike the other lists, errors are shown and an empty list is returned instead
+                // of rethrowing.
+                BaseProject.ShowErrorMessage(exception);
+                return new List<StampProperties>();
+            }
+        }
+        #endregion
 
         /// <summary>
         /// Browse the Repository tree in a dialog to select a path.
@@ -1246,9 +1460,13 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
         /// </summary>
         private FieldProperties PopulateFieldProperties(LFSO110Lib.ILFTemplateField templateField, ref int currentProgress, ref int totalProgress)
         {
-            OnUpdate(currentProgress, totalProgress, string.Format(Resources.RetrievingFieldStatusMessage, templateField.Name));
             FieldType fieldType = Field_TypeToFieldType(templateField.Type);
-            FieldProperties fieldProps = this.FieldFactory.CreateTemplateField(fieldType) as FieldProperties;
+            return PopulateFieldProperties(templateField, ref currentProgress, ref totalProgress, fieldType, this.FieldFactory.CreateTemplateField(fieldType));
+        }
+
+        private FieldProperties PopulateFieldProperties(LFSO110Lib.ILFTemplateField templateField, ref int currentProgress, ref int totalProgress, FieldType fieldType, FieldProperties fieldProps)
+        {
+            OnUpdate(currentProgress, totalProgress, string.Format(Resources.RetrievingFieldStatusMessage, templateField.Name));
             var effectiveRights = templateField.EffectiveRights;
             fieldProps.Name = templateField.Name;
             fieldProps.Id = templateField.ID;

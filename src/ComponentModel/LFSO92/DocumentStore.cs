@@ -101,7 +101,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
                 {
                     // Otherwise this thread's connection is cloned from the serialized session of
                     // the main connection.
-                    ILFConnection newConn = Activator.CreateInstance(Type.GetTypeFromProgID("LFSO110.Connection")) as ILFConnection;
+                    ILFConnection newConn = Activator.CreateInstance(typeof(LFConnectionClass)) as ILFConnection;
                     newConn.CloneFromSerializedConnection(serializedConnectionStream);
                     lfsoCache[threadId] = new LFSOCache(newConn);
                 }
@@ -229,7 +229,28 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
         /// <returns></returns>
         public DocumentStoreResult<FolderProperties> CreateFolder(FolderProperties folder, CreateFolderOptions options)
         {
-            return null;
+            DocumentStoreResult<FolderProperties> result = new DocumentStoreResult<FolderProperties>();
+            try
+            {
+                // The parent path is created or reused; the last folder is reused when it exists,
+                // otherwise created, renamed when its name is taken and the options allow it.
+                Lfso92Connection connection = new Lfso92Connection(this.connectionInfo, GetConnection());
+                string path = folder.Name.TrimEnd('\\');
+                int sep = path.LastIndexOf('\\');
+                ILFFolder parent = (sep <= 0) ? (ILFFolder)connection.Repository.RootFolder : EntryHelper.CreatePath(connection, path.Substring(0, sep));
+                ILFFolder created = EntryHelper.CreateFolder(parent, path.Substring(sep + 1), options.AutoRename);
+
+                result.Item = new FolderProperties();
+                result.Item.Id = created.ID;
+                result.Item.Name = created.FullPath;
+                result.Success = true;
+            }
+            catch (Exception ex)
+            {
+                result.Success = false;
+                result.Errors.Add(ex);
+            }
+            return result;
         }
 
         /// <summary>
@@ -254,7 +275,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
             // The COM type is resolved once per store and reused for every document.
             if (lfsoDocType == null)
             {
-                lfsoDocType = Type.GetTypeFromProgID("LFSO110.Document");
+                lfsoDocType = typeof(LFDocumentClass);
             }
 
             LFSOCache cache = GetCache();
@@ -265,7 +286,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
             bool fExisting = true;
 
             // Each stage runs at most twice. After one successful reconnect the stage is retried;
-            // a second failure, a cancelled login or any other error propagates.
+            // a second failure or a cancelled login propagates.
             do
             {
                 try
@@ -307,6 +328,13 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
                 }
                 catch (Exception ex)
                 {
+                    // An error that is not about the connection, such as an unknown volume, is
+                    // reported in the result like those of the stages below.
+                    if (GetErrorType(ex) == ConnectionErrorType.Other)
+                    {
+                        result.Errors.Add(ex);
+                        return result;
+                    }
                     if (!retry)
                     {
                         if (TryReconnect(ex))
@@ -654,17 +682,16 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
                                                 long numBytes = LocationFileStream.Length;
                                                 byte[] block = new byte[8];
                                                 // Each 8-byte record holds four little-endian 16-bit
-                                                // values: left, top, width and height. Bytes
-                                                // 10,0,20,0,100,0,12,0 give left 10, top 20, right
-                                                // 110, bottom 32.
+                                                // values: left, top, right and bottom, as
+                                                // LocationFileSerializer writes them.
                                                 for (long readpos = 0; readpos < numBytes; readpos += 8)
                                                 {
                                                     LocationFileStream.Read(block, 0, 8);
                                                     LFRectangle newLocation = new LFRectangle();
                                                     newLocation.Left = block[0] + (block[1] * 256);
                                                     newLocation.Top = block[2] + (block[3] * 256);
-                                                    newLocation.Right = newLocation.Left + block[4] + (block[5] * 256);
-                                                    newLocation.Bottom = newLocation.Top + block[6] + (block[7] * 256);
+                                                    newLocation.Right = block[4] + (block[5] * 256);
+                                                    newLocation.Bottom = block[6] + (block[7] * 256);
                                                     textLocations.AppendLocation(newLocation);
                                                 }
 
@@ -981,7 +1008,17 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
         /// <returns></returns>
         public string SuggestName(FolderProperties folder, string documentName)
         {
-            return "NewName";
+            // A folder that does not exist yet holds nothing, so any name is free there. Taken
+            // names get the repository's own rename form: "Name (2)", "Name (3)", ...
+            Lfso92Connection connection = new Lfso92Connection(this.connectionInfo, GetConnection());
+            ILFFolder parent = EntryHelper.GetEntryByPath(connection, (folder == null) ? "\\" : folder.Name, false) as ILFFolder;
+            string name = documentName;
+            ILFEntry entry;
+            for (int i = 2; parent != null && EntryHelper.TryGetEntryByPath(connection.Repository, parent.FullPath.TrimEnd('\\') + "\\" + name, out entry); i++)
+            {
+                name = documentName + " (" + i + ")";
+            }
+            return name;
         }
 
         private static bool IsEmpty(object value)

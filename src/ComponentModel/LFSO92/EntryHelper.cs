@@ -207,6 +207,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
                     // autoRename is true, so a clash with a non-folder entry gives a renamed
                     // folder rather than an error.
                     folderLF.Create(last, parentFolder as LFFolder, true);
+                    folderLF.UnlockObject();
                     return folderLF;
                 }
                 else

@@ -32,7 +32,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
                 locale.InsertDirectionMark = true;
             }
             //static clear basically the current locale
-            Obnevio.BatchProcessor.Utils.LfCalendar.CurrentLfCalendar = this;
+            LfCalendar.CurrentLfCalendar = this;
         }
 
         /// <summary>
@@ -43,7 +43,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
         public Lfso90Calendar()
         {
             //static clear basically the current locale
-            Obnevio.BatchProcessor.Utils.LfCalendar.CurrentLfCalendar = this;
+            LfCalendar.CurrentLfCalendar = this;
         }
 
         public Lfso90Calendar(string locale, string timeZoneId)
@@ -53,7 +53,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
             this.locale.InsertDirectionMark = true;
 
             //static clear basically the current locale
-            Obnevio.BatchProcessor.Utils.LfCalendar.CurrentLfCalendar = this;
+            LfCalendar.CurrentLfCalendar = this;
         }
 
         //Property throws if connection is null

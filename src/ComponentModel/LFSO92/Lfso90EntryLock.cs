@@ -13,6 +13,10 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
             : base(properties)
         {
             this.entry = entry;
+            if (entry != null)
+            {
+                entry.LockObject(Lock_Type.Lock_CheckOut);
+            }
         }
 
         public ILFEntry Entry

@@ -75,7 +75,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
                 }
                 catch(Exception ex)
                 {
-                    BaseProject.ShowErrorMessage(ER.NewException(203, ex));
+                    BaseProject.ShowErrorMessage(ER.NewException(203, ex, ex.Message));
                     // Reset so that the next access retries instead of returning a half-filled
                     // list; the caller gets a fresh empty list.
                     serverList = null;
@@ -1000,7 +1000,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
         /// Acts through this connection's repository, so the caller's session needs rights to
         /// update that user; the change is saved by Update.
         /// </summary>
-        void IChangePassword.ChangePassword(string user, SecureString oldPassword, SecureString newPassword)
+        void IChangePassword.ChangePassword(string user, Obnevio.SecureString oldPassword, Obnevio.SecureString newPassword)
         {
             var baseUser = (ILFUser)this.Repository.GetTrusteeByName(user);
             baseUser.set_AccountPassword(oldPassword.Decrypt(), newPassword.Decrypt());

@@ -71,7 +71,6 @@ namespace Obnevio.UI
             // uxOk
             // 
             resources.ApplyResources(this.uxOk, "uxOk");
-            this.uxOk.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.uxOk.Name = "uxOk";
             this.uxOk.UseVisualStyleBackColor = true;
             this.uxOk.Click += new System.EventHandler(this.uxOk_Click);

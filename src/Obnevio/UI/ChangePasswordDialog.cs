@@ -38,8 +38,8 @@ namespace Obnevio.UI
         }
 
         /// <summary>
-        /// uxOk carries DialogResult.OK, so the form closes after this handler unless the result is
-        /// reset to None below.
+        /// The form closes with OK only after a successful change. uxOk carries no DialogResult,
+        /// because Mono closes a modal form as soon as a button sets one.
         /// </summary>
         private void uxOk_Click(object sender, EventArgs e)
         {
@@ -52,6 +52,10 @@ namespace Obnevio.UI
             // Handlers run synchronously and record the outcome on args, so Successful and Error
             // are final when this returns.
             OnChangePassword(args);
+            if (args.Successful)
+            {
+                this.DialogResult = DialogResult.OK;
+            }
             if (args.Successful == false)
             {
                 //change the dialog result so it doesn't close
@@ -63,7 +67,7 @@ namespace Obnevio.UI
                 {
                     // The handler's exception becomes the inner exception of a
                     // PasswordChangeFailed (207) error.
-                    Exception ex = ER.NewException(ER.PasswordChangeFailed, args.Error);
+                    Exception ex = ER.NewException(ER.PasswordChangeFailed, args.Error, args.Error.Message);
 
                     RtlMessageBox.ShowError(this, ex.Message, "Obnevio Scanning 10.3");
                     BaseProject.ShowErrorMessage(ex);

@@ -1,0 +1,72 @@
+using System;
+using System.IO;
+using Obnevio.BatchProcessor;
+using Xunit;
+
+/// <summary>
+/// Points the per-user profile folder (Mono: XDG_CONFIG_HOME) at a temp folder, once per process.
+/// The system profiles stay in Mono's CommonApplicationData (/usr/share), which no test fills.
+/// </summary>
+static class TempProfileFolder
+{
+    public static readonly string Path = Create();
+
+    static string Create()
+    {
+        string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "obnevio-profiles-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(path);
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", path);
+        return path;
+    }
+}
+
+public class ProfileTests
+{
+    [Fact]
+    public void ProfilesAreSavedWithEncryptedPasswordsAndReadBack()
+    {
+        string file = Path.Combine(TempProfileFolder.Path, "Obnevio", "Quick Fields", "ConnectionProfiles.xml");
+        string name = Environment.UserName + "__@Main";
+        var manager = new ConnectionProfileManager();
+        Assert.True(manager.ValidateUserName(name));
+        manager.AddUserProfile(new ConnectionProfile(name, "localhost", "Demo", "scanner", "S3cret!", false) { UseSSL = true, RequireLogin = true });
+        manager.AddUserProfile(new ConnectionProfile(Environment.UserName + "__@Old", "localhost", "Demo"));
+        Assert.False(manager.ValidateUserName(name));
+        manager.Save();
+        Assert.DoesNotContain("S3cret!", File.ReadAllText(file));
+
+        var reloaded = new ConnectionProfileManager();
+        ConnectionProfile main = reloaded.FindProfile(name);
+        Assert.Equal(new[] { "localhost", "Demo", "scanner", "S3cret!", "Main" }, new[] { main.Server, main.Repository, main.User, main.Password, main.SimpleProfileName });
+        Assert.True(main.UseSSL && main.RequireLogin && !main.WindowsAuthentication);
+        Assert.True(reloaded.FindProfile(Environment.UserName + "__@Old").WindowsAuthentication);
+
+        main.Repository = "Other";
+        reloaded.UpdateUserProfile(main);
+        reloaded.RemoveUserProfile(new ConnectionProfile(Environment.UserName + "__@Old"));
+        reloaded.Save();
+        var third = new ConnectionProfileManager();
+        Assert.Null(third.FindProfile(Environment.UserName + "__@Old"));
+        Assert.Equal("Other", third.FindProfile(name).Repository);
+
+        var copy = new ConnectionProfile();
+        copy.FromXML(main.ToXML());
+        Assert.True(main.Equals(copy));
+        Assert.Equal("S3cret!", copy.Password);
+        ConnectionInfo info = copy.ToConnectionInfo("App");
+        Assert.Equal(new[] { "localhost", "Other", "scanner", "S3cret!" }, new[] { info.Server, info.Repository, info.User, info.Password });
+        Assert.True(info.UseSSL);
+    }
+
+    [Fact]
+    public void ProfilesEqualWhenTheyConnectAlike()
+    {
+        var named = new ConnectionProfile("A", "localhost", "Demo", "scanner", "scan", false);
+        var unnamed = new ConnectionProfile(named) { ProfileName = "" };
+        Assert.True(named.Equals(unnamed));                                     // a rebuilt profile has no name
+        Assert.False(named.Equals(new ConnectionProfile(named) { ProfileName = "B" }));
+        Assert.False(named.Equals(new ConnectionProfile(named) { Password = "other" }));
+        Assert.Equal("scanner", named.AuthenticationDisplayText());
+        Assert.Equal("Windows Authentication", new ConnectionProfile("localhost", "Demo").AuthenticationDisplayText());
+    }
+}
