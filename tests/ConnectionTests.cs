@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using LFSO110Lib;
 using Obnevio.BatchProcessor;
 using Obnevio.BatchProcessor.ComponentModel;
@@ -28,6 +29,7 @@ public class ConnectionTests : IDisposable
     public ConnectionTests()
     {
         Environment.SetEnvironmentVariable("OBNEVIO_NO_DIALOGS", "1");
+        ConnectionManager.CloseConnection(Guid.Empty);
     }
 
     public void Dispose()
@@ -49,11 +51,6 @@ public class ConnectionTests : IDisposable
             Console.SetError(error);
         }
         return captured.ToString();
-    }
-
-    static ConnectionStatusData StatusOf(string user)
-    {
-        return ConnectionManager.RetrieveConnectionStatus(true).LastOrDefault(s => s.User == user);
     }
 
     [Fact]
@@ -104,13 +101,16 @@ public class ConnectionTests : IDisposable
     public void ThePoolListsClonesAndEndsSessions()
     {
         ConnectionManager.CreateConnection(new HostFactory(), "localhost", "Demo", "admin", "admin", false);
+        string admin = new Lfso92Connection().SerializedConnectionString;
         var pooled = new ConnectionInfo("localhost", "Demo", "scanner", "scan", false);
         pooled.SetInstanceId(Guid.NewGuid());
         var idle = new Lfso92Connection(pooled);
         ErrorsOf(idle.Open);  // scanner's password expires soon: a warning
+        string scanner = idle.SerializedConnectionString;
 
-        Assert.False(StatusOf("admin").IsTerminated);
-        Assert.False(StatusOf("scanner").IsTerminated);
+        List<ConnectionStatusData> status = ConnectionManager.RetrieveConnectionStatus(true);
+        Assert.Contains(status, s => s.User == "admin" && s.Repository == "Demo" && !s.IsTerminated);
+        Assert.Contains(status, s => s.User == "scanner" && !s.IsTerminated);
         var copy = new ConnectionInfo();
         Assert.True(ConnectionManager.Clone(pooled.InstanceId, copy));
         Assert.Equal("scanner", copy.User);
@@ -119,16 +119,32 @@ public class ConnectionTests : IDisposable
         // Released sessions are ended by the cleanup once idle; sessions in use stay.
         idle.Close();
         RunCleanup();
-        Assert.Null(StatusOf("scanner").User);
-        Assert.False(StatusOf("admin").IsTerminated);
+        Assert.False(Alive(scanner));
+        Assert.True(Alive(admin));
 
         ConnectionManager.CloseConnection(Guid.Empty);
-        Assert.True(StatusOf("admin").IsTerminated);
+        Assert.False(Alive(admin));
 
         var last = new Lfso92Connection(pooled);
         ErrorsOf(last.Open);
+        scanner = last.SerializedConnectionString;
         ConnectionManager.ShutDown();
-        Assert.DoesNotContain(ConnectionManager.RetrieveConnectionStatus(true), s => !s.IsTerminated);
+        Assert.False(Alive(scanner));
+    }
+
+    static bool Alive(string serializedSession)
+    {
+        var probe = new LFConnectionClass();
+        try
+        {
+            probe.CloneFromSerializedConnectionString(serializedSession);
+            probe.Terminate();
+            return true;
+        }
+        catch (COMException)
+        {
+            return false;
+        }
     }
 
     // One pass of the cleanup timer, as while the manager runs, with sessions idle from the moment
@@ -148,6 +164,27 @@ public class ConnectionTests : IDisposable
         {
             timeout.SetValue(null, saved);
         }
+    }
+
+    class UnreachableSession : IConnection
+    {
+        public bool IsTerminated { get { return false; } }
+        public void Terminate() { throw new InvalidOperationException("The server is gone."); }
+        public int ID { get { return 7; } }
+    }
+
+    [Fact]
+    public void CleanupReportsWhyASessionCouldNotBeEnded()
+    {
+        var info = new ConnectionInfo("localhost", "Demo", "admin", "admin", false);
+        info.SetInstanceId(Guid.NewGuid());
+        ConnectionManager.OpenConnection(info, i => new UnreachableSession());
+        ConnectionManager.CloseConnection(info);
+
+        string errors = ErrorsOf(RunCleanup);
+
+        Assert.Contains("Failed to close connection because The server is gone.", errors);
+        Assert.False(ConnectionManager.Clone(info.InstanceId, new ConnectionInfo()));
     }
 
     [Fact]

@@ -4,28 +4,50 @@ using Obnevio.BatchProcessor;
 using Xunit;
 
 /// <summary>
-/// Points the per-user profile folder (Mono: XDG_CONFIG_HOME) at a temp folder, once per process.
-/// The system profiles stay in Mono's CommonApplicationData (/usr/share), which no test fills.
+/// Points the per-user profile folder (Mono: XDG_CONFIG_HOME) at a temp folder while the collection
+/// runs. The system profiles stay in Mono's CommonApplicationData (/usr/share), which no test fills.
 /// </summary>
-static class TempProfileFolder
+public class ProfileFolder : IDisposable
 {
-    public static readonly string Path = Create();
+    public readonly string Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "obnevio-profiles-" + Guid.NewGuid().ToString("N"));
+    readonly string oldConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
 
-    static string Create()
+    public ProfileFolder()
     {
-        string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "obnevio-profiles-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(path);
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", path);
-        return path;
+        Directory.CreateDirectory(Path);
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path);
+    }
+
+    public void Dispose()
+    {
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", oldConfig);
+        Directory.Delete(Path, true);
     }
 }
 
+/// <summary>
+/// Screens and profiles run alone: they set process-wide environment variables and capture
+/// standard error.
+/// </summary>
+[CollectionDefinition("Screens", DisableParallelization = true)]
+public class ScreensCollection : ICollectionFixture<ProfileFolder>
+{
+}
+
+[Collection("Screens")]
 public class ProfileTests
 {
+    readonly ProfileFolder folder;
+
+    public ProfileTests(ProfileFolder folder)
+    {
+        this.folder = folder;
+    }
+
     [Fact]
     public void ProfilesAreSavedWithEncryptedPasswordsAndReadBack()
     {
-        string file = Path.Combine(TempProfileFolder.Path, "Obnevio", "Quick Fields", "ConnectionProfiles.xml");
+        string file = Path.Combine(folder.Path, "Obnevio", "Quick Fields", "ConnectionProfiles.xml");
         string name = Environment.UserName + "__@Main";
         var manager = new ConnectionProfileManager();
         Assert.True(manager.ValidateUserName(name));

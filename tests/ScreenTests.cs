@@ -21,6 +21,7 @@ using Xunit;
 /// Drives the screens as a user would: fills fields, raises the events a key or focus change
 /// raises, clicks buttons and links, and reads what the screen shows.
 /// </summary>
+[Collection("Screens")]
 public class ScreenTests : IDisposable
 {
     readonly Form host = new Form();

@@ -85,9 +85,15 @@ public class StoreTests : IDisposable, IDocumentStoreEvents
     static X509Certificate2 InstallCertificate(string dir)
     {
         string pem = Path.Combine(dir, "c.pem"), key = Path.Combine(dir, "k.pem"), pfx = Path.Combine(dir, "c.pfx");
-        Run("req -x509 -newkey rsa:2048 -nodes -subj /CN=StoreTests -days 1 -keyout " + key + " -out " + pem);
-        Run("pkcs12 -export -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1 -passout pass:pw -in " + pem + " -inkey " + key + " -out " + pfx);
-        var cert = new X509Certificate2(pfx, "pw", X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
+        X509Certificate2 cert;
+        do
+        {
+            Run("req -x509 -newkey rsa:2048 -nodes -subj /CN=StoreTests -days 1 -keyout " + key + " -out " + pem);
+            Run("pkcs12 -export -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1 -passout pass:pw -in " + pem + " -inkey " + key + " -out " + pfx);
+            cert = new X509Certificate2(pfx, "pw", X509KeyStorageFlags.Exportable);
+        }
+        // Mono's store loses a key whose private exponent starts with a zero byte.
+        while (((RSA)cert.PrivateKey).ExportParameters(true).D[0] == 0);
         using (var csp = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = KeyContainer(cert) }))
         {
             csp.ImportParameters(((RSA)cert.PrivateKey).ExportParameters(true));

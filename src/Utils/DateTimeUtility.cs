@@ -88,8 +88,8 @@ namespace Obnevio.BatchProcessor.Utils
         }
 
         /// <summary>
-        /// Parses with the culture first, then the culture-neutral forms; direction marks that a
-        /// locale inserts are ignored. Null or empty text gives false.
+        /// Parses the culture-neutral forms (those of the stored field values) first, then with the
+        /// culture; direction marks that a locale inserts are ignored. Null or empty text gives false.
         /// </summary>
         public static bool TryParse(string value, CultureInfo culture, DateTimeStyles styles, out DateTime result)
         {
@@ -100,12 +100,12 @@ namespace Obnevio.BatchProcessor.Utils
             }
 
             value = value.Replace("\u200F", string.Empty).Replace("\u200E", string.Empty).Trim();
-            if (DateTime.TryParse(value, culture ?? CultureInfo.CurrentCulture, styles, out result))
+            if (DateTime.TryParseExact(value, new string[] { AsciiDateTime, AsciiDate, AsciiTime }, CultureInfo.InvariantCulture, styles, out result))
             {
                 return true;
             }
 
-            return DateTime.TryParseExact(value, new string[] { AsciiDateTime, AsciiDate, AsciiTime }, CultureInfo.InvariantCulture, styles, out result);
+            return DateTime.TryParse(value, culture ?? CultureInfo.CurrentCulture, styles, out result);
         }
 
         public static string DateToAscii(DateTime value)

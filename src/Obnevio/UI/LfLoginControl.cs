@@ -213,8 +213,10 @@ namespace Obnevio.UI
             uxWindowsAuthentication.SetBounds(InputLeft, top, width - InputLeft - 3, 20);
             top += RowHeight;
             int half = (width - 6) / 2;
-            PlaceRow(uxUserLabel, uxUser, 3, 60, half - 63, top);
-            PlaceRow(uxPasswordLabel, uxPassword, half + 6, half + 63, width - half - 66, top);
+            int userLeft = uxUserLabel.PreferredWidth + 6;
+            int passwordLeft = half + uxPasswordLabel.PreferredWidth + 9;
+            PlaceRow(uxUserLabel, uxUser, 3, userLeft, half - userLeft, top);
+            PlaceRow(uxPasswordLabel, uxPassword, half + 6, passwordLeft, width - passwordLeft - 3, top);
         }
 
         private static void PlaceRow(Label label, Control input, int labelLeft, int inputLeft, int inputWidth, int top)
