@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Security.Cryptography;
 using Obnevio.BatchProcessor;
 using Xunit;
 
@@ -14,6 +15,9 @@ public class ProfileFolder : IDisposable
 
     public ProfileFolder()
     {
+        // Mono keeps the key store folder of its first use for the whole process: use it before the
+        // profile folder moves, so the keys stay in the user's folder for the tests that follow.
+        ProtectedData.Protect(new byte[1], null, DataProtectionScope.CurrentUser);
         Directory.CreateDirectory(Path);
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path);
     }

@@ -247,6 +247,19 @@ public class StoreTests : IDisposable, IDocumentStoreEvents
     }
 
     [Fact]
+    public void StoreLogsInAgainWhenTheSessionIsGone()
+    {
+        var before = L.LfStore.Sessions.Keys.ToList();
+        using (IDocumentStore own = new Lfs80ConnectionFactory().CreateDocumentStore(Info))
+        {
+            Assert.True(own.CreateFolder(new FolderProperties { Name = top }, new CreateFolderOptions()).Success);
+            foreach (L.LFConnectionClass session in L.LfStore.Sessions.Where(s => !before.Contains(s.Key)).Select(s => s.Value).ToList())
+                session.Terminate();
+            Assert.True(own.CreateDocument(Invoice("After", top), null, new CreateDocumentOptions(), true, null).Success);
+        }
+    }
+
+    [Fact]
     public void CreateFolderAndSuggestName()
     {
         DocumentStoreResult<FolderProperties> folder = store.CreateFolder(new FolderProperties { Name = top + "\\A\\B" }, new CreateFolderOptions());

@@ -340,9 +340,10 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
                         if (TryReconnect(ex))
                         {
                             retry = true;
-                            // The reconnect cleared every thread's cache, so a fresh connection is
-                            // fetched for the retry.
+                            // The reconnect cleared every thread's cache, so a fresh connection and
+                            // cache are fetched for the retry.
                             connection = GetConnection();
+                            cache = GetCache();
                         }
                         else
                         {
@@ -392,6 +393,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
                             {
                                 retry = true;
                                 connection = GetConnection();
+                                cache = GetCache();
                                 db = connection.Database;
                             }
                             else
@@ -508,6 +510,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
                             {
                                 retry = true;
                                 connection = GetConnection();
+                                cache = GetCache();
                                 db = connection.Database;
                                 if (docId > -1)
                                 {
@@ -594,6 +597,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
                             {
                                 retry = true;
                                 connection = GetConnection();
+                                cache = GetCache();
                                 db = connection.Database;
                                 if (docId > -1)
                                 {
