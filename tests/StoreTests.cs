@@ -81,7 +81,8 @@ public class StoreTests : IDisposable, IDocumentStoreEvents
     }
 
     // A throwaway self-signed certificate with its key in the current user's "MY" store. Mono keeps
-    // the key apart, in a key container named by the hash of the certificate's signed part.
+    // the key apart, in a key container named by the SHA-256 hash (openssl's signing hash) of the
+    // certificate's signed part.
     static X509Certificate2 InstallCertificate(string dir)
     {
         string pem = Path.Combine(dir, "c.pem"), key = Path.Combine(dir, "k.pem"), pfx = Path.Combine(dir, "c.pfx");
