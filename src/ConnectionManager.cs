@@ -466,17 +466,14 @@ namespace Obnevio.BatchProcessor
       }
     }
 
-    public delegate void ValidationCallback(int progress);
-
     /// <summary>
     ///   Logs in with the given information on a session of its own and ends it again; the
     ///   callback gets 0, 25, 50, 75 and 100. A failed login throws (LFSOException for the
     ///   repository's errors).
     /// </summary>
-    public static bool Validate(ConnectionInfo info, ValidationCallback callback)
+    internal static bool Validate(ConnectionInfo info, ComponentModel.LFSO92.Lfso92Connection.ValidationCallback callback)
     {
-      return new ComponentModel.LFSO92.Lfso92Connection().Validate(info,
-        callback == null ? null : new ComponentModel.LFSO92.Lfso92Connection.ValidationCallback(callback));
+      return new ComponentModel.LFSO92.Lfso92Connection().Validate(info, callback);
     }
 
     [CLSCompliant(false)]
