@@ -1,12 +1,5 @@
 // Namespaces that files import but take nothing from yet; each needs a type to exist.
 
-namespace Obnevio.BatchProcessor.Utils
-{
-    internal static class NamespaceAnchor
-    {
-    }
-}
-
 namespace Obnevio.BatchProcessor.Utils102
 {
     internal static class NamespaceAnchor

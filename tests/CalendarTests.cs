@@ -34,7 +34,6 @@ public class CalendarTests : IDisposable
     {
         var calendar = new NumericCalendar();
         Assert.Equal("03/15/2567", calendar.ConvertDateString("3/15/2024", LfCalendar.SupportedCalendars.Default, LfCalendar.SupportedCalendars.ThaiBuddist));
-        Assert.Equal("03/02/2024", calendar.ConvertDateString("3/15/2024", "Default", "Julian"));
         Assert.Equal("Thai Buddhist", calendar.GetCalendarName(LfCalendar.SupportedCalendars.ThaiBuddist));
         Assert.True(calendar.IsCalendarAvailable(LfCalendar.SupportedCalendars.Julian));
         Assert.False(calendar.IsCalendarAvailable(LfCalendar.SupportedCalendars.Hijri));

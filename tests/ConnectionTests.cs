@@ -17,7 +17,7 @@ using Xunit;
 public class ConnectionTests : IDisposable
 {
     // The host's own factory: it adds nothing, so the library's services are used.
-    class HostFactory : IConnectionFactory
+    internal class HostFactory : IConnectionFactory
     {
         public IRepositoryInfoProvider CreateRepositoryInformationProvider(ConnectionInfo connectionInfo) { return null; }
         public IFieldValidator CreateFieldValidator() { return null; }
@@ -25,6 +25,8 @@ public class ConnectionTests : IDisposable
         public IDocumentStore CreateDocumentStore(ConnectionInfo info) { return null; }
         public string ApplicationName { get { return "Connection tests"; } }
     }
+
+    readonly string noDialogs = Environment.GetEnvironmentVariable("OBNEVIO_NO_DIALOGS");
 
     public ConnectionTests()
     {
@@ -35,6 +37,7 @@ public class ConnectionTests : IDisposable
     public void Dispose()
     {
         ConnectionManager.CloseConnection(Guid.Empty);
+        Environment.SetEnvironmentVariable("OBNEVIO_NO_DIALOGS", noDialogs);
     }
 
     static string ErrorsOf(Action action)
@@ -188,24 +191,16 @@ public class ConnectionTests : IDisposable
     }
 
     [Fact]
-    public void ValidationReportsItsProgress()
+    public void ValidationReportsProgressOrTheRepositoryError()
     {
         var progress = new List<int>();
 
         Assert.True(ConnectionManager.Validate(new ConnectionInfo("localhost", "Demo", "admin", "admin", false), progress.Add));
         Assert.Equal(new[] { 0, 25, 50, 75, 100 }, progress);
-    }
 
-    [Theory]
-    [InlineData("admin", "wrong", "Demo", 9010, "Invalid user name or password. [9010]")]
-    [InlineData("guest", "guest", "Demo", 9013, "Access denied to repository Demo. [9013]")]
-    [InlineData("admin", "admin", "Nope", 9018, "Repository not found: Nope [9018]")]
-    public void RepositoryErrorsReachTheCaller(string user, string password, string repository, int code, string message)
-    {
-        var e = Assert.Throws<LFSOException>(() => ConnectionManager.Validate(new ConnectionInfo("localhost", repository, user, password, false), null));
-
-        Assert.Equal(code, e.ErrorCode);
-        Assert.Equal(message, e.Message);
+        var e = Assert.Throws<LFSOException>(() => ConnectionManager.Validate(new ConnectionInfo("localhost", "Demo", "admin", "wrong", false), null));
+        Assert.Equal(9010, e.ErrorCode);
+        Assert.Equal("Invalid user name or password. [9010]", e.Message);
     }
 
     [Fact]

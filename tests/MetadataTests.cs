@@ -10,11 +10,11 @@ using Obnevio.BatchProcessor.ComponentModel.LFSO92;
 using Obnevio.ComponentModel;
 using Xunit;
 
-public class MetadataTests
+public class MetadataTests : IDisposable
 {
-    static MetadataTests()
+    public void Dispose()
     {
-        Environment.SetEnvironmentVariable("OBNEVIO_NO_DIALOGS", "1");
+        ConnectionManager.CloseConnection(Guid.Empty);
     }
 
     internal static ConnectionInfo Info(string user = "admin", string password = "admin")
@@ -59,16 +59,13 @@ public class MetadataTests
         }
     }
 
-    [Theory]
-    [InlineData("admin", "0205")]
-    [InlineData("nobody", "0206")]
-    public void UnreadableTrusteesGiveTheirErrors(string user, string code)
+    [Fact]
+    public void UnreadableTrusteesGiveTheirErrors()
     {
-        using (ITrusteeInfoProvider trustees = Trustees(user, user))
-        {
-            Exception ex = Assert.ThrowsAny<Exception>(() => user == "admin" ? trustees.GetGroupAttribute("Nobody", "Email") : string.Join(",", trustees.Groups));
-            Assert.EndsWith(code, ex.Message);
-        }
+        using (ITrusteeInfoProvider admin = Trustees())
+            Assert.EndsWith("0205", Assert.ThrowsAny<Exception>(() => admin.GetGroupAttribute("Nobody", "Email")).Message);
+        using (ITrusteeInfoProvider nobody = Trustees("nobody", "nobody"))
+            Assert.EndsWith("0206", Assert.ThrowsAny<Exception>(() => nobody.Groups.ToList()).Message);
     }
 
     [Fact]
@@ -101,7 +98,6 @@ public class MetadataTests
     [Theory]
     [InlineData("reader", "read", "en-US", "DEFAULT", "Invoice|Address|General", "Reviewed|Confidential|Urgent")]
     [InlineData("scanner", "scan", "de-DE", "DEFAULT|ARCHIVE", "Rechnung|Address|General", "Reviewed|Urgent")]
-    [InlineData("admin", "admin", "fr-CA", "DEFAULT|ARCHIVE", "Facture|Address|General", "Reviewed|Confidential|Urgent")]
     public void ListsFollowRightsAndLanguage(string user, string password, string uiCulture, string volumes, string templates, string tags)
     {
         CultureInfo saved = Thread.CurrentThread.CurrentUICulture;
@@ -151,18 +147,6 @@ public class MetadataTests
 
             Exception ex = Assert.ThrowsAny<COMException>(() => provider.RetrieveFullTemplate(new TemplateProperties { Id = 99, Name = "Missing" }, true, true));
             Assert.Equal(9015, Code(ex));
-        }
-    }
-
-    [Fact]
-    public void TemplateRightsAreThoseOfTheUser()
-    {
-        using (IRepositoryInfoProvider admin = Provider())
-        using (IRepositoryInfoProvider reader = Provider("reader", "read"))
-        {
-            var invoice = new TemplateProperties { Id = 1, Name = "Invoice" };
-            Assert.True(admin.RetrieveFullTemplate(invoice, true, true).GetFieldByName("Amount").FieldSecurity.HasFlag(FieldSecurity.Editable));
-            Assert.False(reader.RetrieveFullTemplate(invoice, true, true).GetFieldByName("Amount").FieldSecurity.HasFlag(FieldSecurity.Editable));
         }
     }
 

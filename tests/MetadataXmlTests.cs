@@ -124,7 +124,7 @@ public class MetadataXmlTests
     }
 
     [Fact]
-    public void FieldOfUnknownTypeIsSkipped()
+    public async Task FieldOfUnknownTypeIsSkipped()
     {
         var template = TemplateProperties.Create(1, "T");
         template.Fields = new[] { new FieldProperties { Name = "A" }, new FieldProperties { Name = "B" } };
@@ -134,7 +134,7 @@ public class MetadataXmlTests
 
         var read = new TemplateProperties();
         Task reading = Task.Run(() => read.ReadXml(Reader(xml), new Version(1, 0), null));
-        Assert.True(reading.Wait(10000), "reading did not finish");
+        Assert.Same(reading, await Task.WhenAny(reading, Task.Delay(10000)));
         Assert.Equal("B", Assert.Single(read.Fields).Name);
         Assert.Equal("T", read.Name);
     }

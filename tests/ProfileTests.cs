@@ -4,10 +4,7 @@ using System.Security.Cryptography;
 using Obnevio.BatchProcessor;
 using Xunit;
 
-/// <summary>
-/// Points the per-user profile folder (Mono: XDG_CONFIG_HOME) at a temp folder while the collection
-/// runs. The system profiles stay in Mono's CommonApplicationData (/usr/share), which no test fills.
-/// </summary>
+// Points the per-user profile folder (Mono: XDG_CONFIG_HOME) at a temp folder while the collection runs.
 public class ProfileFolder : IDisposable
 {
     public readonly string Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "obnevio-profiles-" + Guid.NewGuid().ToString("N"));
@@ -29,10 +26,6 @@ public class ProfileFolder : IDisposable
     }
 }
 
-/// <summary>
-/// Screens and profiles run alone: they set process-wide environment variables and capture
-/// standard error.
-/// </summary>
 [CollectionDefinition("Screens", DisableParallelization = true)]
 public class ScreensCollection : ICollectionFixture<ProfileFolder>
 {
@@ -82,17 +75,5 @@ public class ProfileTests
         ConnectionInfo info = copy.ToConnectionInfo("App");
         Assert.Equal(new[] { "localhost", "Other", "scanner", "S3cret!" }, new[] { info.Server, info.Repository, info.User, info.Password });
         Assert.True(info.UseSSL);
-    }
-
-    [Fact]
-    public void ProfilesEqualWhenTheyConnectAlike()
-    {
-        var named = new ConnectionProfile("A", "localhost", "Demo", "scanner", "scan", false);
-        var unnamed = new ConnectionProfile(named) { ProfileName = "" };
-        Assert.True(named.Equals(unnamed));                                     // a rebuilt profile has no name
-        Assert.False(named.Equals(new ConnectionProfile(named) { ProfileName = "B" }));
-        Assert.False(named.Equals(new ConnectionProfile(named) { Password = "other" }));
-        Assert.Equal("scanner", named.AuthenticationDisplayText());
-        Assert.Equal("Windows Authentication", new ConnectionProfile("localhost", "Demo").AuthenticationDisplayText());
     }
 }

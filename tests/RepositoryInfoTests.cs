@@ -3,10 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml;
+using Obnevio.BatchProcessor;
 using Obnevio.BatchProcessor.ComponentModel;
 using Xunit;
 
-public class RepositoryInfoTests
+public class RepositoryInfoTests : IDisposable
 {
     // The host's subclass: each provider is a new session of the admin user.
     class DemoRepositoryInfo : RepositoryInfo
@@ -23,6 +24,11 @@ public class RepositoryInfoTests
         {
             get { return DateTime.MinValue; }
         }
+    }
+
+    public void Dispose()
+    {
+        ConnectionManager.CloseConnection(Guid.Empty);
     }
 
     [Fact]

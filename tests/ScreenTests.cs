@@ -17,10 +17,7 @@ using Obnevio.BatchProcessor.UI;
 using Obnevio.UI;
 using Xunit;
 
-/// <summary>
-/// Drives the screens as a user would: fills fields, raises the events a key or focus change
-/// raises, clicks buttons and links, and reads what the screen shows.
-/// </summary>
+// Drives the screens as a user would: fills fields, raises key and focus events, clicks, reads back.
 [Collection("Screens")]
 public class ScreenTests : IDisposable
 {
@@ -28,10 +25,14 @@ public class ScreenTests : IDisposable
     readonly PumpContext context = new PumpContext();
     readonly StringWriter messages = new StringWriter();
     readonly TextWriter oldError = Console.Error;
+    readonly string noDialogs = Environment.GetEnvironmentVariable("OBNEVIO_NO_DIALOGS");
 
     public ScreenTests()
     {
         Environment.SetEnvironmentVariable("OBNEVIO_NO_DIALOGS", "1");
+        // Mono's Windows Forms context posts to the thread that first made a control, which may be
+        // another test's thread: the workers' completions are pumped here instead.
+        WindowsFormsSynchronizationContext.AutoInstall = false;
         SynchronizationContext.SetSynchronizationContext(context);
         Console.SetError(messages);
         host.Show();
@@ -40,8 +41,11 @@ public class ScreenTests : IDisposable
     public void Dispose()
     {
         host.Dispose();
+        ConnectionManager.CloseConnection(Guid.Empty);
         Console.SetError(oldError);
+        Environment.SetEnvironmentVariable("OBNEVIO_NO_DIALOGS", noDialogs);
         SynchronizationContext.SetSynchronizationContext(null);
+        WindowsFormsSynchronizationContext.AutoInstall = true;
     }
 
     [Fact]
@@ -180,16 +184,8 @@ public class ScreenTests : IDisposable
             while (root.Parent != null)
                 root = root.Parent;
             GridItem folder = Items(root).First(i => i.Label == "Folder");
-            Environment.SetEnvironmentVariable("LFSO_FOLDER_BROWSER_SELECT", @"\Scans\Invoices");
-            try
-            {
-                var folderEditor = (UITypeEditor)folder.PropertyDescriptor.GetEditor(typeof(UITypeEditor));
-                folderEditor.EditValue((ITypeDescriptorContext)folder, service, document.Folder);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("LFSO_FOLDER_BROWSER_SELECT", null);
-            }
+            var folderEditor = (UITypeEditor)folder.PropertyDescriptor.GetEditor(typeof(UITypeEditor));
+            Choosing(@"\Scans\Invoices", () => folderEditor.EditValue((ITypeDescriptorContext)folder, service, document.Folder));
             Assert.Equal(@"\Scans\Invoices", document.Folder.Name);
         }
     }
@@ -255,15 +251,7 @@ public class ScreenTests : IDisposable
             Find<LfLinkLabel>(control, "uxRefresh").PerformClick();
             WaitFor(() => loaded.Count == 4);
 
-            Environment.SetEnvironmentVariable("LFSO_FOLDER_BROWSER_SELECT", @"\Scans");
-            try
-            {
-                Assert.Equal(@"\Scans", control.ShowLFFolderBrowser(@"\", control));
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("LFSO_FOLDER_BROWSER_SELECT", null);
-            }
+            Assert.Equal(@"\Scans", Choosing(@"\Scans", () => control.ShowLFFolderBrowser(@"\", control)));
         }
     }
 
@@ -304,6 +292,20 @@ public class ScreenTests : IDisposable
         }
     }
 
+    // The folder browser stand-in picks this path by itself while the action runs.
+    static object Choosing(string path, Func<object> browse)
+    {
+        Environment.SetEnvironmentVariable("LFSO_FOLDER_BROWSER_SELECT", path);
+        try
+        {
+            return browse();
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("LFSO_FOLDER_BROWSER_SELECT", null);
+        }
+    }
+
     static IEnumerable<GridItem> Items(GridItem parent)
     {
         return parent.GridItems.Cast<GridItem>().SelectMany(i => new[] { i }.Concat(Items(i)));
@@ -314,9 +316,7 @@ public class ScreenTests : IDisposable
         return (T)parent.Controls.Find(name, true).Single();
     }
 
-    /// <summary>
-    /// Raises a control's event the way user input would, through its protected On... method.
-    /// </summary>
+    // Raises a control's event the way user input would, through its protected On... method.
     static void Raise(object control, string method, object args)
     {
         control.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { args.GetType() }, null).Invoke(control, new[] { args });
@@ -332,9 +332,7 @@ public class ScreenTests : IDisposable
         }
     }
 
-    /// <summary>
-    /// Runs the background workers' completions on the test thread while a test waits.
-    /// </summary>
+    // Runs the background workers' completions on the test thread while a test waits.
     class PumpContext : SynchronizationContext
     {
         readonly ConcurrentQueue<Action> posted = new ConcurrentQueue<Action>();
@@ -352,9 +350,7 @@ public class ScreenTests : IDisposable
         }
     }
 
-    /// <summary>
-    /// The property grid's dialog service: answers a dialog instead of the user.
-    /// </summary>
+    // The property grid's dialog service: answers a dialog instead of the user.
     class EditorService : IServiceProvider, IWindowsFormsEditorService
     {
         readonly Action<Form> answer;
@@ -380,9 +376,7 @@ public class ScreenTests : IDisposable
         public void DropDownControl(Control control) { }
     }
 
-    /// <summary>
-    /// A document class as a host holds it: its folder is edited in the property grid.
-    /// </summary>
+    // A document class as a host holds it: its folder is edited in the property grid.
     public class DocumentClass : IObnevioDocumentClass
     {
         readonly IConnectionFactory factory = new Lfs80ConnectionFactory();

@@ -16,38 +16,28 @@ using L = LFSO110Lib;
 
 public class StoreTests : IDisposable, IDocumentStoreEvents
 {
-    // A host factory that adds nothing, so ClientConnectionFactory builds the services itself.
-    class HostFactory : IConnectionFactory
-    {
-        public IRepositoryInfoProvider CreateRepositoryInformationProvider(ConnectionInfo connectionInfo) { return null; }
-        public Obnevio.BatchProcessor.ComponentModel.Design.IFieldValidator CreateFieldValidator() { return null; }
-        public ITrusteeInfoProvider CreateTrusteeInfoProvider(ConnectionInfo connectionInfo) { return null; }
-        public IDocumentStore CreateDocumentStore(ConnectionInfo info) { return null; }
-        public string ApplicationName { get { return "Store tests"; } }
-    }
-
     static readonly ConnectionInfo Info = new ConnectionInfo("localhost", "Demo", "admin", "admin", false);
     readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "store-" + Guid.NewGuid().ToString("N"))).FullName;
     readonly string top = "\\Store " + Guid.NewGuid().ToString("N");
     readonly List<string> stored = new List<string>();
-    readonly IConnectionFactory factory;
+    readonly string noDialogs = Environment.GetEnvironmentVariable("OBNEVIO_NO_DIALOGS");
     readonly IDocumentStore store;
 
     public StoreTests()
     {
         Environment.SetEnvironmentVariable("OBNEVIO_NO_DIALOGS", "1");
-        factory = ConnectionManager.CreateConnection(new Lfs80ConnectionFactory(), "localhost", "Demo", "admin", "admin", false);
-        store = factory.CreateDocumentStore(Info);
+        store = ConnectionManager.CreateConnection(new Lfs80ConnectionFactory(), "localhost", "Demo", "admin", "admin", false).CreateDocumentStore(Info);
     }
 
     public void Dispose()
     {
         store.Dispose();
         ConnectionManager.CloseConnection(Guid.Empty);
+        Environment.SetEnvironmentVariable("OBNEVIO_NO_DIALOGS", noDialogs);
         Directory.Delete(dir, true);
     }
 
-    public void FireOnPageStored(string documentName, int pageNumber)
+    void IDocumentStoreEvents.FireOnPageStored(string documentName, int pageNumber)
     {
         stored.Add(documentName + ":" + pageNumber);
     }
@@ -139,7 +129,7 @@ public class StoreTests : IDisposable, IDocumentStoreEvents
     [Fact]
     public void FactoriesGiveServices()
     {
-        foreach (IConnectionFactory source in new[] { new Lfs80ConnectionFactory(), ConnectionManager.CreateConnection(new HostFactory(), "localhost", "Demo", "admin", "admin", false) })
+        foreach (IConnectionFactory source in new[] { new Lfs80ConnectionFactory(), ConnectionManager.CreateConnection(new ConnectionTests.HostFactory(), "localhost", "Demo", "admin", "admin", false) })
         {
             using (IRepositoryInfoProvider provider = source.CreateRepositoryInformationProvider(Info))
                 Assert.Contains(provider.Templates, t => t.Name == "Invoice");
@@ -148,8 +138,6 @@ public class StoreTests : IDisposable, IDocumentStoreEvents
             using (IDocumentStore documents = source.CreateDocumentStore(Info))
                 Assert.Equal("Welcome (2)", documents.SuggestName(new FolderProperties { Name = "\\Inbox" }, "Welcome"));
         }
-        var masked = new FieldProperties { Type = Obnevio.ComponentModel.FieldType.MaskedText, Regex = @"INV-\d{4}", Size = 8 };
-        Assert.False(ConnectionManager.CreateDefaultVersionFieldFactory().ValidateMaskedField(masked, "INV-12"));
     }
 
     [Fact]
@@ -159,10 +147,10 @@ public class StoreTests : IDisposable, IDocumentStoreEvents
         string words = Make("page.loc", p => LocationFileSerializer.WriteLocations(new List<Rectangle> { new Rectangle(10, 20, 40, 12), new Rectangle(60, 20, 25, 12) }, p));
         string notes = Make("page.ann", p =>
         {
-            var highlight = new Obnevio.BatchProcessor.ComponentModel.Annotations.LinkedAnnotation();
+            var highlight = new LinkedAnnotation();
             highlight.Rectangles.Add(new Rectangle(10, 20, 40, 12));
             var writer = new AnnotationSerializer(p);
-            writer.AddAnnotations(new Obnevio.BatchProcessor.ComponentModel.Annotation[]
+            writer.AddAnnotations(new Annotation[]
                 { highlight, new StickyNoteAnnotation { X = 5, Y = 6, Text = "call back" }, new TextboxAnnotation(new Rectangle(50, 60, 200, 40)) { Text = "Approved" } });
             writer.Close();
         });

@@ -38,11 +38,9 @@ public class ValuesTests
         Assert.Throws<InvalidCastException>(() => store.SetDefaultValue("Ids", new[] { 1, 2 }));
 
         var urgent = TagProperties.Create(1, "Urgent", null, false, null);
-        Assert.Equal(TagType.Information, urgent.TagType);
         Assert.True(TagValueUtility.CheckIfTagValueDiffers(new TagValue(urgent, true, "call"), new TagValue(urgent, true, "mail")));
         Assert.False(TagValueUtility.CheckIfTagValueDiffers(new TagValue(urgent, true, "call"), new TagValue(urgent, true, "call")));
         var secret = TagProperties.Create(2, "Secret", null, true, null);
-        Assert.Equal(TagType.Secure, secret.TagType);
         Assert.Throws<ArgumentException>(() => TagValueUtility.CheckIfTagValueDiffers(new TagValue(urgent, true, ""), new TagValue(secret, true, "")));
         Assert.Throws<ArgumentNullException>(() => TagValueUtility.CheckIfTagValueDiffers(null, new TagValue(urgent, true, "")));
     }

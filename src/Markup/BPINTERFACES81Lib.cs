@@ -32,20 +32,20 @@ namespace BPINTERFACES81Lib
     [CLSCompliant(false)]
     public enum BPAnnotationTypeEx
     {
-        bpatHighlight = 0, bptHilite = 0, BP_ANNOTATION_TYPE_EX_HYPERLINK = 0,
-        bpatRedaction = 2, bptBookmark = 2, BP_ANNOTATION_TYPE_EX_PROJECTION = 2,
-        bpatStrikeOut = 4, bptStrikethrough = 4,
-        bpatUnderline = 6, bptTextLink = 6,
-        bpatStickyNote = 8, bptStickyNote = 8, BP_ANNOTATION_TYPE_EX_STICKY_NOTE = 8,
-        bpatAttachment = 9, bptAttachment = 9, BPAnnTypeEx_EmbeddedObjectNote = 9,
-        bpatTypedText = 10, bptText = 10, BP_ANNOTATION_TYPE_EX_TEXTBOX = 10,
-        bpatBitmap = 11, bptBitmap = 11, BPAnnTypeEx_Bitmap = 11,
-        bpatLine = 12, bptLine = 12, BPAnnTypeEx_Line = 12,
-        bpatRectangle = 13, bptRectangle = 13, BP_ANNOTATION_TYPE_EX_RECTANGULAR = 13,
-        bpatPolygon = 14, bptPolyLine = 14, BP_ANNOTATION_TYPE_EX_VECTOR = 14,
-        bpatCallout = 15, bptCallout = 15, BPAnnTypeEx_Callout = 15,
-        bpatRubberStamp = 16, bptRubberStamp = 16, BP_ANNOTATION_TYPE_EX_STAMP = 16,
-        bpatFreehand = 17, bptCustomVectorAnnotation = 17,
+        bpatHighlight = 0, BP_ANNOTATION_TYPE_EX_HYPERLINK = 0,
+        bpatRedaction = 2, BP_ANNOTATION_TYPE_EX_PROJECTION = 2,
+        bpatStrikeOut = 4,
+        bpatUnderline = 6,
+        bpatStickyNote = 8, BP_ANNOTATION_TYPE_EX_STICKY_NOTE = 8,
+        bpatAttachment = 9, BPAnnTypeEx_EmbeddedObjectNote = 9,
+        bpatTypedText = 10, BP_ANNOTATION_TYPE_EX_TEXTBOX = 10,
+        bpatBitmap = 11, BPAnnTypeEx_Bitmap = 11,
+        bpatLine = 12, BPAnnTypeEx_Line = 12,
+        bpatRectangle = 13, BP_ANNOTATION_TYPE_EX_RECTANGULAR = 13,
+        bpatPolygon = 14, BP_ANNOTATION_TYPE_EX_VECTOR = 14,
+        bpatCallout = 15, BPAnnTypeEx_Callout = 15,
+        bpatRubberStamp = 16, BP_ANNOTATION_TYPE_EX_STAMP = 16,
+        bpatFreehand = 17,
         bpatUnknown = 18
     }
 

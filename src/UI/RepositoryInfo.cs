@@ -240,8 +240,8 @@ namespace Obnevio.BatchProcessor.UI
             }
             catch (Win32Exception win32ex)
             {
-                // Only the max-sessions code gets its own error code. Every other Win32 error is
-                // reported as CANNOT_ESTABLISH_SESSION with the exception text.
+                // The max-sessions code and every other Win32 error are reported as a failed
+                // validation with the exception text.
                 if (win32ex.ErrorCode == HRESULT_MAX_SESSIONS_REACHED)
                 {
                     System.Exception ex = ER.NewException(ER.ConnectionValidationError, win32ex, win32ex.Message);

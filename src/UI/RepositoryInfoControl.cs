@@ -335,8 +335,8 @@ public partial class RepositoryInfoControl : UserControl
 		}
 		catch (System.ComponentModel.Win32Exception ex)
 		{
-			// Only this error code is reported as a failure to reach the server. Other Win32
-			// errors are shown as login failures with the full exception text.
+			// Only this error code (the server cannot be reached) is shown with the message alone.
+			// Other Win32 errors are shown as login failures with the full exception text.
 			if (ex.ErrorCode == -2147467259)
 			{
 				Exception ex2 = ER.NewException(ER.ConnectionValidationError, ex, ex.Message);

@@ -322,18 +322,6 @@ namespace LFSO110Lib
 
         internal LFGroupNameCollectionClass(IEnumerable<string> names) { this.names = names.ToList(); }
 
-        public int Count { get { return names.Count; } }
-
-        public string this[int index]
-        {
-            get
-            {
-                if (index < 1 || index > names.Count)
-                    throw LfError.Cr(LfError.OutOfRange, "Index out of range: " + index);
-                return names[index - 1];
-            }
-        }
-
         public IEnumerator GetEnumerator() { return names.GetEnumerator(); }
     }
 
@@ -347,8 +335,6 @@ namespace LFSO110Lib
         {
             Values = new Dictionary<string, string>(values, StringComparer.OrdinalIgnoreCase);
         }
-
-        public int Count { get { return Values.Count; } }
 
         public string get_Value(string name)
         {
@@ -382,9 +368,6 @@ namespace LFSO110Lib
             Conn = conn;
         }
 
-        public string Name { get { return Def.Name; } }
-        public string SID { get { return Def.Sid; } }
-
         public ILFTrusteeAttributes Attributes
         {
             get { return attributes ?? (attributes = new LFTrusteeAttributesClass(Def.Attributes)); }
@@ -417,8 +400,6 @@ namespace LFSO110Lib
         internal LFUserClass(LfUser def, LFConnectionClass conn) : base(def, conn) { }
 
         private LfUser User { get { return (LfUser)Def; } }
-
-        public LFGroupNameCollection GetGroupNames() { return new LFGroupNameCollectionClass(User.Groups); }
 
         /// <summary>Checked and saved by Update.</summary>
         public void set_AccountPassword(string oldPassword, string newPassword)

@@ -110,7 +110,6 @@ namespace LFSO110Lib
                     unique = name + " (" + i + ")";
                 }
                 LfNode node = folder.Repository.AddNode(folder, unique, kind);
-                node.Owner = conn.User.Name;
                 node.LockOwner = conn;
                 node.Volume = target;
                 node.Versioned = kind == LfKind.Document && node.VersioningInherited();
@@ -244,9 +243,8 @@ namespace LFSO110Lib
                 {
                     node.Comment = comment;
                     if (node.Versioned)
-                        node.Versions.Add(new LfVersion { Number = node.Versions.Count + 1, Comment = comment, User = Conn.User.Name, Date = DateTime.Now });
+                        node.Versions.Add(new LfVersion { Comment = comment });
                 }
-                node.Modified = DateTime.Now;
             }
             comment = null;
         }

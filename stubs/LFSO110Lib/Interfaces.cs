@@ -59,21 +59,14 @@ namespace LFSO110Lib
     /// Rotation of bitmap and stamp annotations. The markup library's rotation enums convert to it,
     /// and (int) reads the number back.
     /// </summary>
-    public struct LFRotation : IEquatable<LFRotation>
+    public struct LFRotation
     {
         private readonly int value;
 
         private LFRotation(int value) { this.value = value; }
 
-        public static implicit operator LFRotation(int value) { return new LFRotation(value); }
         public static implicit operator LFRotation(Enum value) { return new LFRotation(Convert.ToInt32(value)); }
         public static explicit operator int(LFRotation rotation) { return rotation.value; }
-        public static bool operator ==(LFRotation a, LFRotation b) { return a.value == b.value; }
-        public static bool operator !=(LFRotation a, LFRotation b) { return a.value != b.value; }
-        public bool Equals(LFRotation other) { return value == other.value; }
-        public override bool Equals(object obj) { return obj is LFRotation && Equals((LFRotation)obj); }
-        public override int GetHashCode() { return value; }
-        public override string ToString() { return value.ToString(); }
     }
 
     public interface ILFCollection : IEnumerable
@@ -199,8 +192,6 @@ namespace LFSO110Lib
     /// <summary>Names of the groups a user belongs to.</summary>
     public interface LFGroupNameCollection : IEnumerable
     {
-        int Count { get; }
-        string this[int index] { get; }
     }
 
     public interface LFLocale
@@ -216,8 +207,6 @@ namespace LFSO110Lib
     /// <summary>A user or group of the repository; attribute and password changes are saved by Update.</summary>
     public interface ILFTrustee
     {
-        string Name { get; }
-        string SID { get; }
         ILFTrusteeAttributes Attributes { get; }
         void Update();
     }
@@ -225,7 +214,6 @@ namespace LFSO110Lib
     public interface ILFUser : ILFTrustee
     {
         void set_AccountPassword(string oldPassword, string newPassword);
-        LFGroupNameCollection GetGroupNames();
     }
 
     public interface ILFGroup : ILFTrustee { }
@@ -233,7 +221,6 @@ namespace LFSO110Lib
     /// <summary>Named string attributes of a trustee; enumerates the attribute names.</summary>
     public interface ILFTrusteeAttributes : IEnumerable
     {
-        int Count { get; }
         string get_Value(string name);
         void set_Value(string name, string value);
     }

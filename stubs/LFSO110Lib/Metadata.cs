@@ -389,7 +389,6 @@ namespace LFSO110Lib
                         throw LfError.Cr(LfError.AccessDenied, "The metadata of this entry may not be changed: " + node.FullPath);
                     node.Template = template;
                     node.Values = checkedValues.ToDictionary(p => p.Key, p => (object[])p.Value.Clone());
-                    node.Modified = DateTime.Now;
                 }
             }
             values = checkedValues;

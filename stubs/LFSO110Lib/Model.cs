@@ -43,7 +43,7 @@ namespace LFSO110Lib
 
     internal sealed class LfServer
     {
-        internal string Name, Version, LfdsAddress, LfdsRealm;
+        internal string Name, LfdsAddress, LfdsRealm;
         internal bool Tls;
         internal List<LfRepository> Repositories = new List<LfRepository>();
     }
@@ -157,22 +157,19 @@ namespace LFSO110Lib
 
     internal sealed class LfVersion
     {
-        internal int Number;
-        internal string Comment, User;
-        internal DateTime Date;
+        internal string Comment;
     }
 
     internal sealed class LfSignature
     {
-        internal string Thumbprint, Subject, Type, ImageMimeType, Reason, User;
+        internal string Thumbprint, Type, ImageMimeType, Reason;
         internal byte[] Value, Image;
-        internal DateTime Date;
     }
 
     internal sealed class LfPage
     {
         internal byte[] Image;
-        internal string ImageFile, Text;
+        internal string Text;
         internal List<int[]> Words = new List<int[]>();
         internal List<LFAnnotationBase> Annotations = new List<LFAnnotationBase>();
     }
@@ -183,7 +180,7 @@ namespace LFSO110Lib
         internal LfRepository Repository;
         internal int Id;
         internal Guid Guid = Guid.NewGuid();
-        internal string Name, Comment, Owner;
+        internal string Name, Comment;
         internal LfKind Kind;
         internal LfNode Parent, Target;
         internal List<LfNode> Children = new List<LfNode>();
@@ -197,7 +194,6 @@ namespace LFSO110Lib
         internal bool Versioned, Deleted;
         internal List<LfVersion> Versions = new List<LfVersion>();
         internal List<LfSignature> Signatures = new List<LfSignature>();
-        internal DateTime Created = DateTime.Now, Modified = DateTime.Now;
 
         internal string FullPath
         {
@@ -359,7 +355,7 @@ namespace LFSO110Lib
             {
                 var server = new LfServer
                 {
-                    Name = Attr(s, "name"), Version = Attr(s, "version", "11.0"), Tls = Bool(s, "tls"),
+                    Name = Attr(s, "name"), Tls = Bool(s, "tls"),
                     LfdsAddress = Attr(s, "lfdsAddress", string.Empty), LfdsRealm = Attr(s, "lfdsRealm", string.Empty)
                 };
                 foreach (XmlElement r in s.SelectNodes("repository"))
@@ -499,7 +495,6 @@ namespace LFSO110Lib
                 else continue;
 
                 LfNode node = repo.AddNode(parent, Attr(child, "name"), kind);
-                node.Owner = Attr(child, "owner", "admin");
                 node.Versioned = Bool(child, "versioned");
                 if (child.HasAttribute("volume"))
                     node.Volume = repo.FindVolume(Attr(child, "volume"));

@@ -31,7 +31,6 @@ namespace LFSO110Lib
                     throw LfError.Cr(LfError.OutOfRange, "Page number out of range: " + pageNumber);
                 var page = new LfPage();
                 node.Pages.Insert(pageNumber - 1, page);
-                node.Modified = DateTime.Now;
                 return new LFPageClass(doc, page);
             }
         }
@@ -119,7 +118,6 @@ namespace LFSO110Lib
                     else
                         page.Annotations[index] = annotation.Copy();
                 }
-                Doc.Node.Modified = DateTime.Now;
             }
         }
     }
@@ -150,10 +148,7 @@ namespace LFSO110Lib
             if (!Signatures.Any(s => data.Length >= s.Length && s.SequenceEqual(data.Take(s.Length))))
                 throw LfError.Cr(LfError.BadValue, "Not a supported image file: " + filePath);
             lock (LfStore.Sync)
-            {
                 target.Image = data;
-                target.ImageFile = Path.GetFileName(filePath);
-            }
         }
     }
 

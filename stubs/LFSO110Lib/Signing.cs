@@ -102,8 +102,8 @@ namespace LFSO110Lib
             {
                 node.Signatures.Add(new LfSignature
                 {
-                    Thumbprint = key.Certificate.Thumbprint, Subject = key.Certificate.Subject, Type = signatureType, Value = value,
-                    Image = image, ImageMimeType = imageMimeType, Reason = reason, User = Conn.User.Name, Date = DateTime.Now
+                    Thumbprint = key.Certificate.Thumbprint, Type = signatureType, Value = value,
+                    Image = image, ImageMimeType = imageMimeType, Reason = reason
                 });
             }
         }

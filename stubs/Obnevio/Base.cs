@@ -61,24 +61,9 @@ namespace Obnevio.Base.ComponentModel
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Property, Inherited = true)]
     public sealed class EditControlAttribute : Attribute
     {
-        private readonly Type editControlType;
-        private readonly bool dropDown;
-
         /// <param name="dropDown">True to show the control in a drop-down, false to host it in place.</param>
         public EditControlAttribute(Type editControlType, bool dropDown)
         {
-            this.editControlType = editControlType;
-            this.dropDown = dropDown;
-        }
-
-        public Type EditControlType
-        {
-            get { return this.editControlType; }
-        }
-
-        public bool DropDown
-        {
-            get { return this.dropDown; }
         }
     }
 }

@@ -43,8 +43,6 @@ namespace Obnevio.ComponentModel
         Read = 0x1,
         Write = 0x2,
         Edit = 0x4,
-        Modify = 0x8,
-        Administer = 0x10,
         Creatable = 0x20,
         Visible = 0x40,
         Editable = 0x80,
@@ -59,29 +57,6 @@ namespace Obnevio.ComponentModel
     [Serializable]
     public class FieldValidationError
     {
-        private readonly string fieldName;
-        private readonly string message;
-
-        public FieldValidationError(string fieldName, string message)
-        {
-            this.fieldName = fieldName;
-            this.message = message;
-        }
-
-        public string FieldName
-        {
-            get { return this.fieldName; }
-        }
-
-        public string Message
-        {
-            get { return this.message; }
-        }
-
-        public override string ToString()
-        {
-            return this.fieldName + ": " + this.message;
-        }
     }
 
     /// <summary>

@@ -11,10 +11,6 @@ namespace Obnevio
     [AttributeUsage(AttributeTargets.All)]
     public class DisplayNameAttribute : System.ComponentModel.DisplayNameAttribute
     {
-        public DisplayNameAttribute()
-        {
-        }
-
         public DisplayNameAttribute(string displayName)
             : base(displayName)
         {
@@ -27,16 +23,8 @@ namespace Obnevio
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct, Inherited = false)]
     public sealed class XmlDiskStoreObjectAttribute : Attribute
     {
-        private readonly int version;
-
         public XmlDiskStoreObjectAttribute(int version)
         {
-            this.version = version;
-        }
-
-        public int Version
-        {
-            get { return this.version; }
         }
     }
 

@@ -16,13 +16,6 @@ namespace Obnevio.Api.Errors
     }
 }
 
-namespace Obnevio.Base
-{
-    internal static class NamespaceAnchor
-    {
-    }
-}
-
 namespace Obnevio.Base.User
 {
     internal static class NamespaceAnchor

@@ -198,18 +198,11 @@ namespace Obnevio.Project
 
     public class ChangedEventArgs<T> : EventArgs
     {
-        private readonly T oldValue;
         private readonly T newValue;
 
         public ChangedEventArgs(T oldValue, T newValue)
         {
-            this.oldValue = oldValue;
             this.newValue = newValue;
-        }
-
-        public T OldValue
-        {
-            get { return this.oldValue; }
         }
 
         public T NewValue

@@ -34,16 +34,6 @@ namespace Obnevio.UI
             private string text;
             private string token;
 
-            public TokenListMenuItem()
-            {
-            }
-
-            public TokenListMenuItem(string text, string token)
-            {
-                this.text = text;
-                this.token = token;
-            }
-
             public string Text
             {
                 get { return this.text; }
