@@ -76,6 +76,7 @@ namespace Obnevio.BatchProcessor
             ConnectionValidationError = 209,
             CouldNotCreateEntryPath = 210,
             ProfileNameDuplication = 211,
+            CannotGetRepositoryList = 212,
             ValidateFolderFailed = 214;         
         #endregion
 
@@ -358,6 +359,7 @@ namespace Obnevio.BatchProcessor
             errorMapping.Add(ConnectionValidationError_Windows, Errors.ConnectionValidationError_Windows);
             errorMapping.Add(ConnectionValidationError, Errors.ConnectionValidationError);
             errorMapping.Add(ProfileNameDuplication, Errors.ProfileNameDuplication);
+            errorMapping.Add(CannotGetRepositoryList, Errors.CannotGetRepositoryList);
             errorMapping.Add(ValidateFolderFailed, Errors.ValidateFolderFailed);
         }
         #endregion

@@ -285,6 +285,15 @@ namespace Obnevio.BatchProcessor {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Failed to get the list of repositories from the server because {0}..
+        /// </summary>
+        internal static string CannotGetRepositoryList {
+            get {
+                return ResourceManager.GetString("CannotGetRepositoryList", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to The folder &apos;{0}&apos; does not exist in the repository..
         /// </summary>
         internal static string ValidateFolderFailed {

@@ -169,7 +169,7 @@ namespace Obnevio.BatchProcessor.UI
                 // Errors are shown, not rethrown, so leaving the server box never throws.
                 // lastSelectedServer is already updated, so leaving again with the same server
                 // does not retry.
-                BaseProject.ShowErrorMessage(ER.NewException(ER.FailedToLoadServerList, ex, ex.Message));
+                BaseProject.ShowErrorMessage(ER.NewException(ER.CannotGetRepositoryList, ex, ex.Message));
             }
         }
 

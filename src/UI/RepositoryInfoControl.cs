@@ -265,7 +265,7 @@ public partial class RepositoryInfoControl : UserControl
 		}
 		catch (Exception ex)
 		{
-			Project.BaseProject.ShowErrorMessage(ER.NewException(ER.FailedToLoadServerList, ex, ex.Message));
+			Project.BaseProject.ShowErrorMessage(ER.NewException(ER.CannotGetRepositoryList, ex, ex.Message));
 		}
 
 		// Runs after a failure too, so the list still gets a selection and a height.
