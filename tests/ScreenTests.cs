@@ -69,9 +69,7 @@ public class ScreenTests : IDisposable
     [Fact]
     public void ChangePasswordDialogChangesThePasswordOrStaysOpenWithTheError()
     {
-        Assembly library = typeof(ConnectionProfile).Assembly;
-        object connection = Activator.CreateInstance(library.GetType("Obnevio.BatchProcessor.ComponentModel.LFSO92.Lfso92Connection"), new ConnectionInfo("localhost", "Demo", "clerk", "first1", false));
-        MethodInfo show = library.GetType("Obnevio.UI.ChangePasswordDialog").GetMethod("ShowChangePassword");
+        var connection = new Obnevio.BatchProcessor.ComponentModel.LFSO92.Lfso92Connection(new ConnectionInfo("localhost", "Demo", "clerk", "first1", false));
         var attempts = new List<string>();
         EventHandler answer = delegate
         {
@@ -88,7 +86,7 @@ public class ScreenTests : IDisposable
         Application.Idle += answer;
         try
         {
-            Assert.True((bool)show.Invoke(null, new[] { host, connection, "clerk", "Demo" }));
+            Assert.True(ChangePasswordDialog.ShowChangePassword(host, connection, "clerk", "Demo"));
         }
         finally
         {
