@@ -1093,15 +1093,15 @@ namespace Obnevio.BatchProcessor.ComponentModel
                     break;
                 case FieldType.Date:
                     if (DateTime.TryParse(data, local, DateTimeStyles.None, out date))
-                        return date.ToString("d", invariant);
+                        return Utils.DateTimeUtility.DateToAscii(date);
                     break;
                 case FieldType.Time:
                     if (DateTime.TryParse(data, local, DateTimeStyles.NoCurrentDateDefault, out date))
-                        return date.ToString("T", invariant);
+                        return Utils.DateTimeUtility.TimeToAscii(date);
                     break;
                 case FieldType.DateTime:
                     if (DateTime.TryParse(data, local, DateTimeStyles.None, out date))
-                        return date.ToString("G", invariant);
+                        return Utils.DateTimeUtility.DateTimeToAscii(date);
                     break;
             }
             return data;
