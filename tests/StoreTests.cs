@@ -151,7 +151,7 @@ public class StoreTests : IDisposable, IDocumentStoreEvents
             highlight.Rectangles.Add(new Rectangle(10, 20, 40, 12));
             var writer = new AnnotationSerializer(p);
             writer.AddAnnotations(new Annotation[]
-                { highlight, new StickyNoteAnnotation { X = 5, Y = 6, Text = "call back" }, new TextboxAnnotation(new Rectangle(50, 60, 200, 40)) { Text = "Approved" } });
+                { highlight, new StickyNoteAnnotation { X = 5, Y = 6, Text = "call back", Color = Color.Red }, new VectorAnnotation(), new TextboxAnnotation(new Rectangle(50, 60, 200, 40)) { Text = "Approved" } });
             writer.Close();
         });
         DocumentProperties doc = Invoice("Invoice", top + "\\Batch");
@@ -185,6 +185,7 @@ public class StoreTests : IDisposable, IDocumentStoreEvents
             Assert.Equal("hello scanned world", page.Text);
             Assert.Equal(new[] { "10,20,50,32", "60,20,85,32" }, page.Words.Select(w => string.Join(",", w)));
             Assert.Equal(new[] { typeof(L.LFLinkedAnnotationClass), typeof(L.LFStickyNoteClass), typeof(L.LFTextboxAnnotationClass) }, page.Annotations.Select(a => a.GetType()));
+            Assert.Equal((uint)ColorTranslator.ToOle(Color.Red), ((L.LFStickyNoteClass)page.Annotations[1]).Color);
             Assert.Equal(cert.Thumbprint, Assert.Single(ldoc.Node.Signatures).Thumbprint);
             Assert.False(ldoc.IsLocked);
         }

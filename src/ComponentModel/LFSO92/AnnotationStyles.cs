@@ -39,10 +39,8 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
             Opacity = Convert.ToInt32(reader.ReadAttribute("Opacity"));
             Thickness = Convert.ToInt32(reader.ReadAttribute("Thickness"));
 			LineStyle = Convert.ToInt32(reader.ReadAttribute("LineStyle"));
-            // The stored value is an OLE color, but FromArgb reads it as ARGB. An OLE red 0x0000FF
-            // comes back as blue with alpha 0, so the color does not survive a save and load
-            // unchanged.
-            LineColor = Color.FromArgb(Convert.ToInt32(reader.ReadAttribute("LineColor")));
+            // The stored value is an OLE color, as SaveProperties writes it.
+            LineColor = ColorTranslator.FromOle(Convert.ToInt32(reader.ReadAttribute("LineColor")));
 		}
 
 		[CLSCompliant(false)]
@@ -136,10 +134,9 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
 
 			int.TryParse(reader.ReadAttribute("TextSize"), out TextSize);
 
-			// A missing FillColor becomes FromArgb(0), which is transparent black, not
-			// Color.Empty.
+			// A missing FillColor reads as OLE 0, which is black, not Color.Empty.
 			int.TryParse(reader.ReadAttribute("FillColor"), out temp);
-			FillColor = Color.FromArgb(temp);
+			FillColor = ColorTranslator.FromOle(temp);
 		}
 
         [CLSCompliant(false)]
@@ -230,7 +227,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
             Y = Convert.ToInt32(reader.ReadAttribute("Top"));
 			Text = reader.ReadAttribute("Text");
 
-            Color = Color.FromArgb(Convert.ToInt32(reader.ReadAttribute("Color")));
+            Color = ColorTranslator.FromOle(Convert.ToInt32(reader.ReadAttribute("Color")));
 
             KeepHistory = reader.ReadAttribute("KeepHistory") == "1";
 		}
@@ -350,6 +347,9 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
 		public override void SaveToLfso(ILFPage page, bool updateIfExists)
         {
             ILFVectorAnnotation annotationToSave = (ILFVectorAnnotation)GetAnnotationToSave(page, updateIfExists);
+            // Freehand and polygon get no repository annotation, so nothing is added for them.
+            if (annotationToSave == null)
+                return;
             CommonSave(annotationToSave);
 
             if (annotationToSave.Opacity != Opacity)
@@ -418,7 +418,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
 		{
 			base.LoadProperties(reader);
 
-            EndColor = Color.FromArgb(Convert.ToInt32(reader.ReadAttribute("EndColor")));
+            EndColor = ColorTranslator.FromOle(Convert.ToInt32(reader.ReadAttribute("EndColor")));
 
             BeginStyle = Convert.ToInt32(reader.ReadAttribute("BeginStyle"));
 
