@@ -185,8 +185,17 @@ public class MetadataTests : IDisposable
             Assert.True(provider.UpdateField(field).Success);
             Assert.Equal("Customer", field.Name);
 
-            var entry = new EntryProperties { Path = @"\Inbox\Welcome" };
-            Assert.True(provider.UpdateEntry(entry, UpdateEntryFlags.All).Success);
+            var tag = new TagProperties { Id = 3, Name = "Old" };
+            Assert.Equal(UpdateResults.NameChanged, provider.UpdateTag(tag).Results);
+            Assert.Equal("Urgent", tag.Name);
+            tag.Id = 9;
+            Assert.Equal(UpdateResults.IdChanged, provider.UpdateTag(tag).Results);
+            Assert.Equal(3, tag.Id);
+
+            var entry = new EntryProperties { Id = 9999, Path = @"\Inbox\Welcome" };
+            UpdateResult<EntryProperties> updated = provider.UpdateEntry(entry, UpdateEntryFlags.All);
+            Assert.True(updated.Success);
+            Assert.True(updated.Results.HasFlag(UpdateResults.IdChanged) && !updated.Results.HasFlag(UpdateResults.DoesNotExist));
             Assert.Equal(@"\Inbox\", entry.Path);
             Assert.Equal("General", entry.Template.Name);
             Assert.Equal("DEFAULT", entry.Volume.Name);
@@ -208,6 +217,7 @@ public class MetadataTests : IDisposable
             Assert.Equal(UpdateResults.DoesNotExist, provider.UpdateVolume(new VolumeProperties { Id = 99, Name = "Gone" }).Results);
             Assert.Equal(UpdateResults.DoesNotExist, provider.UpdateTemplate(new TemplateProperties { Id = 99, Name = "Gone" }).Results);
             Assert.Equal(UpdateResults.DoesNotExist, provider.UpdateField(new FieldProperties { Id = 99, Name = "Gone" }).Results);
+            Assert.Equal(UpdateResults.DoesNotExist, provider.UpdateTag(new TagProperties { Id = 99, Name = "Gone" }).Results);
             Assert.True(provider.UpdateEntry(new EntryProperties { Id = 9999 }, UpdateEntryFlags.All).Results.HasFlag(UpdateResults.DoesNotExist));
         }
     }

@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Xml;
 using Obnevio.BatchProcessor.ComponentModel;
@@ -53,11 +55,14 @@ public class MetadataXmlTests
   </Pages>
 </Document>";
 
-    [Fact]
-    public void DocumentDescriptionIsRead()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void DocumentDescriptionIsRead(bool unindented)
     {
         var doc = new DocumentProperties();
-        doc.ReadXml(Reader(string.Format(DocumentXml, 12, 3), false), new Version(1, 0), null);
+        string xml = string.Format(DocumentXml, 12, 3);
+        doc.ReadXml(Reader(unindented ? Regex.Replace(xml, @">\s+<", "><") : xml, false), new Version(1, 0), null);
 
         Assert.Equal("Invoice 42", doc.Name);
         Assert.Equal(@"\Inbox\Scans", doc.ParentFolder.Name);
@@ -94,9 +99,19 @@ public class MetadataXmlTests
         template.Fields = new[] { amount, state };
 
         var read = new TemplateProperties();
-        read.ReadXml(Reader(Write(template)), new Version(1, 0), null);
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            read.ReadXml(Reader(Write(template)), new Version(1, 0), null);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
 
         Assert.Equal("Invoice", read.Name);
+        Assert.Equal(template.TimeStamp.ToOADate(), read.TimeStamp.ToOADate());
         Assert.Equal(12, read.Id);
         Assert.Equal(new[] { "Amount", "State" }, read.Fields.Select(f => f.Name));
         Assert.Equal(FieldType.Money, read[0].Type);

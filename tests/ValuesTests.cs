@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Xml;
 using Obnevio.BatchProcessor.ComponentModel;
@@ -43,6 +44,16 @@ public class ValuesTests
         var secret = TagProperties.Create(2, "Secret", null, true, null);
         Assert.Throws<ArgumentException>(() => TagValueUtility.CheckIfTagValueDiffers(new TagValue(urgent, true, ""), new TagValue(secret, true, "")));
         Assert.Throws<ArgumentNullException>(() => TagValueUtility.CheckIfTagValueDiffers(null, new TagValue(urgent, true, "")));
+
+        var tags = new TagValueStore { ["Urgent"] = "call", ["Secret"] = "", ["Paid"] = null };
+        var text = new StringWriter();
+        using (XmlWriter writer = XmlWriter.Create(text))
+            tags.WriteXml(writer, null);
+        XmlReader reader = XmlReader.Create(new StringReader(text.ToString()));
+        reader.MoveToContent();
+        var read = new TagValueStore();
+        read.ReadXml(reader, new Version(1, 0), null);
+        Assert.Equal(new[] { "Urgent:call", "Secret:", "Paid:" }, read.Select(t => t.Key + ":" + t.Value));
     }
 
     [Fact]

@@ -30,10 +30,18 @@ namespace Obnevio.BatchProcessor.ComponentModel
             {
                 return;
             }
+            // An empty Folder element has no end tag. One Read moves past it.
+            if (reader.IsEmptyElement)
+            {
+                reader.Read();
+                return;
+            }
             int depth = reader.Depth;
-            // Reading continues until the reader leaves the Folder subtree. Unknown child elements
-            // are passed over.
-            while (reader.Read() && reader.Depth > depth)
+            // Reading continues until the reader leaves the Folder subtree, and the last Read moves
+            // past its end tag. Unknown child elements are passed over. The child readers move past
+            // the elements they read, so no Read follows them.
+            reader.Read();
+            while (reader.Depth > depth)
             {
                 if (reader.NodeType == XmlNodeType.Element)
                 {
@@ -59,8 +67,13 @@ namespace Obnevio.BatchProcessor.ComponentModel
                     {
                         this.FieldValues.ReadXml(reader, version, provider);
                     }
+                    else
+                        reader.Read();
                 }
+                else
+                    reader.Read();
             }
+            reader.Read();
         }
         #endregion
 

@@ -193,8 +193,9 @@ namespace Obnevio.BatchProcessor.ComponentModel
             writer.WriteElementString("repository", this.Repository);
             writer.WriteElementString("Id", this.Id.ToString());
             writer.WriteElementString("user", this.User);
-            // The timestamp is stored as an OLE Automation date number.
-            writer.WriteElementString("Timestamp", this.TimeStamp.ToOADate().ToString());
+            // The timestamp is stored as an OLE Automation date number, in the XML form that
+            // ReadXmlProperties reads on any culture.
+            writer.WriteElementString("Timestamp", XmlConvert.ToString(this.TimeStamp.ToOADate()));
         }
 
         #endregion

@@ -152,10 +152,16 @@ namespace Obnevio.BatchProcessor.ComponentModel
                     case "DocumentProperties":
                         {
                             int docPropertiesDepth = reader.Depth;
-                            while (reader.Read() && reader.Depth > docPropertiesDepth)
+                            // The readers below move past the elements they read, so only other
+                            // nodes are stepped over with Read.
+                            reader.Read();
+                            while (reader.Depth > docPropertiesDepth)
                             {
                                 if (reader.NodeType != XmlNodeType.Element)
+                                {
+                                    reader.Read();
                                     continue;
+                                }
 
                                 switch (reader.Name)
                                 {
@@ -206,6 +212,9 @@ namespace Obnevio.BatchProcessor.ComponentModel
                                         // Signature stays null when the element is absent.
                                         this.signature = new SignatureProperties();
                                         this.signature.ReadXml(reader);
+                                        break;
+                                    default:
+                                        reader.Read();
                                         break;
                                 }
                             }

@@ -244,16 +244,21 @@ namespace Obnevio.BatchProcessor.ComponentModel
             }
 
             // The loop ends at the first node back at the Tags depth or above it, which is the
-            // Tags end element.
+            // Tags end element; the last Read moves past it, as for an empty element.
             int startDepth = reader.Depth;
-            while (reader.Read() && reader.Depth > startDepth)
+            reader.Read();
+            while (reader.Depth > startDepth)
             {
                 if (reader.NodeType == XmlNodeType.Element && reader.Name == "Tag")
                 {
-                    // When a Name is repeated, the later value overwrites the earlier one.
+                    // When a Name is repeated, the later value overwrites the earlier one. Reading
+                    // the content moves past the Tag element, so no Read follows it.
                     this[reader.GetAttribute("Name")] = reader.ReadElementContentAsString();
                 }
+                else
+                    reader.Read();
             }
+            reader.Read();
         }
 
         /// <summary>

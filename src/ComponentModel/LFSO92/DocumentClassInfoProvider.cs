@@ -545,9 +545,51 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
         }
 
 
+        /// <summary>
+        /// Looks the tag up among those the user may see, by Id and then by name as UpdateVolume
+        /// does, and corrects the stored name or Id.
+        /// </summary>
         public UpdateResult<TagProperties> UpdateTag(TagProperties tag)
         {
-            throw ER.NewNotImplementedException();
+            UpdateResults results = UpdateResults.NoChange;
+            UpdateProperties properties = UpdateProperties.None;
+            List<LFSO110Lib.ILFTag> tags;
+            try
+            {
+                tags = ((LFSO110Lib.ILFCollection)this.internalConnection.GetAuthorizedTags()).Cast<LFSO110Lib.ILFTag>().ToList();
+            }
+            catch (COMException ex)
+            {
+                return new UpdateResult<TagProperties>(tag, ex);
+            }
+
+            // An Id of -1 marks a tag that has never been resolved, so only the name lookup is attempted.
+            LFSO110Lib.ILFTag tagObject = tag.Id != -1 ? tags.FirstOrDefault(t => t.ID == tag.Id) : null;
+            if (tagObject != null)
+            {
+                if (tagObject.Name != tag.Name)
+                {
+                    tag.Name = tagObject.Name;
+                    results |= UpdateResults.NameChanged;
+                }
+
+                return new UpdateResult<TagProperties>(tag, results, properties);
+            }
+
+            tagObject = tags.FirstOrDefault(t => string.Equals(t.Name, tag.Name, StringComparison.OrdinalIgnoreCase));
+            if (tagObject != null)
+            {
+                if (tagObject.ID != tag.Id)
+                {
+                    tag.Id = tagObject.ID;
+                    results |= UpdateResults.IdChanged;
+                }
+
+                return new UpdateResult<TagProperties>(tag, results, properties);
+            }
+
+            results |= UpdateResults.DoesNotExist;
+            return new UpdateResult<TagProperties>(tag, results, properties);
         }
 
         #endregion Tags
@@ -1055,8 +1097,8 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
 
         /// <summary>
         /// Looks up by Id first and falls back to Path when the Id is -1 or the Id lookup fails. If
-        /// both fail, the error from the Path attempt is the one reported; an error from a failed
-        /// Id lookup stays set even when the Path lookup succeeds.
+        /// both fail, the error from the Path attempt is the one reported; when the Path lookup
+        /// finds the entry, no error is reported.
         /// </summary>
         private LFSO110Lib.ILFEntry GetEntry(EntryProperties entry, out Exception error)
         {
@@ -1088,6 +1130,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
                 try
                 {
                     lfEntry = (LFSO110Lib.ILFEntry)db.GetEntryByPath(entry.Path);
+                    error = null;
                     if (lfEntry.IsShortcut)
                     {
                         lfEntry = ResolveShortcut(lfEntry);
@@ -1115,8 +1158,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
         }
 
         /// <summary>
-        /// Throws when the lookup recorded any error, including a failed Id lookup that a Path
-        /// lookup then recovered from.
+        /// Throws when a lookup failed and no later one found the entry.
         /// </summary>
         public EntryLock LockEntry(EntryProperties entry)
         {
