@@ -77,7 +77,9 @@ namespace Obnevio.BatchProcessor
             CouldNotCreateEntryPath = 210,
             ProfileNameDuplication = 211,
             CannotGetRepositoryList = 212,
-            ValidateFolderFailed = 214;         
+            CannotEstablishNewSession = 213,
+            ValidateFolderFailed = 214,
+            CannotConnectToServer = 215;         
         #endregion
 
         #region Error mapping
@@ -361,6 +363,8 @@ namespace Obnevio.BatchProcessor
             errorMapping.Add(ProfileNameDuplication, Errors.ProfileNameDuplication);
             errorMapping.Add(CannotGetRepositoryList, Errors.CannotGetRepositoryList);
             errorMapping.Add(ValidateFolderFailed, Errors.ValidateFolderFailed);
+            errorMapping.Add(CannotEstablishNewSession, Errors.CannotEstablishNewSession);
+            errorMapping.Add(CannotConnectToServer, Errors.CannotConnectToServer);
         }
         #endregion
     }

@@ -258,7 +258,7 @@ namespace Obnevio.BatchProcessor {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Your password could not be changed because {0}..
+        ///   Looks up a localized string similar to Your password could not be changed because {0}.
         /// </summary>
         internal static string PasswordChangeFailed {
             get {
@@ -285,7 +285,7 @@ namespace Obnevio.BatchProcessor {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Failed to get the list of repositories from the server because {0}..
+        ///   Looks up a localized string similar to Failed to get the list of repositories from the server..
         /// </summary>
         internal static string CannotGetRepositoryList {
             get {
@@ -299,6 +299,24 @@ namespace Obnevio.BatchProcessor {
         internal static string ValidateFolderFailed {
             get {
                 return ResourceManager.GetString("ValidateFolderFailed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to A new session cannot be established: the server has reached its maximum number of sessions..
+        /// </summary>
+        internal static string CannotEstablishNewSession {
+            get {
+                return ResourceManager.GetString("CannotEstablishNewSession", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cannot connect to the server..
+        /// </summary>
+        internal static string CannotConnectToServer {
+            get {
+                return ResourceManager.GetString("CannotConnectToServer", resourceCulture);
             }
         }
     }

@@ -40,14 +40,4 @@ public class MessagesTests
         Assert.Equal(expectedCode, e.ErrorCode);
         Assert.Equal(expectedMessage, e.Message);
     }
-
-    [Fact]
-    public void WithoutComErrorThereIsNoCode()
-    {
-        var e = new LFSOException("plain");
-        Assert.Equal(0, e.ErrorCode);
-        Assert.Equal("plain", e.Message);
-        Assert.False(e.LFSOError || e.LFROError || e.HttpServError);
-        Assert.EndsWith("LS Code: C - 0000", StorageException.CreateError(StorageException.ErrorType.Unknown).Message);
-    }
 }

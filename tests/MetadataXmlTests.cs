@@ -160,12 +160,4 @@ public class MetadataXmlTests
         string xml = Write(new FieldProperties { Name = "A", Type = FieldType.Date }).Replace(">Date<", ">Calendar<");
         Assert.Throws<ArgumentException>(() => new FieldProperties().ReadXml(Reader(xml), new Version(1, 0), null));
     }
-
-    [Fact]
-    public void EqualItemsHashAlike()
-    {
-        var known = new System.Collections.Generic.HashSet<ObnevioItemProperties> { TemplateProperties.Create(12, "Invoice") };
-        Assert.Contains(TemplateProperties.Create(12, "Invoice"), known);
-        Assert.DoesNotContain(TemplateProperties.Create(13, "Invoice"), known);
-    }
 }

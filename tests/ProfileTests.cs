@@ -44,7 +44,7 @@ public class ProfileTests
     [Fact]
     public void ProfilesAreSavedWithEncryptedPasswordsAndReadBack()
     {
-        string file = Path.Combine(folder.Path, "Obnevio", "Quick Fields", "ConnectionProfiles.xml");
+        string file = folder.Path + SR.CPFolderPath + SR.CPFilename;
         string name = Environment.UserName + "__@Main";
         var manager = new ConnectionProfileManager();
         Assert.True(manager.ValidateUserName(name));

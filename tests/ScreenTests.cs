@@ -94,7 +94,7 @@ public class ScreenTests : IDisposable
         }
         Assert.StartsWith("True: ", attempts[0]);
         Assert.Contains("Your password could not be changed because", attempts[0]);
-        Assert.Contains("old password is not correct", attempts[0]);
+        Assert.Contains("old password is not correct. Type:", attempts[0]);
         Assert.True(ConnectionManager.Validate(new ConnectionInfo("localhost", "Demo", "clerk", "second2", false), null));
         Assert.Throws<LFSOException>(() => ConnectionManager.Validate(new ConnectionInfo("localhost", "Demo", "clerk", "first1", false), null));
     }

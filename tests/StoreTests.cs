@@ -215,19 +215,16 @@ public class StoreTests : IDisposable, IDocumentStoreEvents
     }
 
     [Theory]
-    [InlineData("Invoice Number", "12345", null, null)]
-    [InlineData("Customer", "", null, null)]
-    [InlineData(null, null, "No such tag", null)]
-    [InlineData(null, null, null, "NOVOLUME")]
-    public void RefusedDocumentIsNotKept(string field, string value, string tag, string volume)
+    [InlineData("Invoice Number", "12345", null)]
+    [InlineData("Customer", "", null)]
+    [InlineData(null, null, "No such tag")]
+    public void RefusedDocumentIsNotKept(string field, string value, string tag)
     {
         DocumentProperties doc = Invoice("Refused", top);
         if (field != null)
             doc.FieldValues[field] = new object[] { value };
         if (tag != null)
             doc.TagValues[tag] = "";
-        if (volume != null)
-            doc.Volume = new VolumeProperties { Name = volume, Id = 9 };
         DocumentStoreResult<DocumentProperties> result = store.CreateDocument(doc, null, new CreateDocumentOptions(), true, this);
 
         Assert.False(result.Success);

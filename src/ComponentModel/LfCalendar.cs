@@ -687,120 +687,53 @@ namespace Obnevio.BatchProcessor.ComponentModel
         /// <summary>
         /// Formats the date as a short date of this calendar's culture; null means now.
         /// </summary>
-        public virtual string GetDateAsString(DateTime? date)
-        {
-            return (date ?? DateTime.Now).ToString(Culture.DateTimeFormat.ShortDatePattern, Culture);
-        }
+        public abstract string GetDateAsString(DateTime? date);
 
         /// <summary>
         /// Formats the time as a short time of this calendar's culture; null means now.
         /// </summary>
-        public virtual string GetTimeAsString(DateTime? time)
-        {
-            return (time ?? DateTime.Now).ToString(Culture.DateTimeFormat.ShortTimePattern, Culture);
-        }
+        public abstract string GetTimeAsString(DateTime? time);
 
         /// <summary>
         /// Formats the date and time as short date and short time; null means now.
         /// </summary>
-        public virtual string GetDateTimeAsString(DateTime? dateTime)
-        {
-            return (dateTime ?? DateTime.Now).ToString(DateTimePattern(Culture), Culture);
-        }
+        public abstract string GetDateTimeAsString(DateTime? dateTime);
 
         /// <summary>
         /// Gets the input mask of a short date.
         /// </summary>
-        public virtual string GetDateMask()
-        {
-            return Utils.DateTimeUtility.MakeDateMask(Culture.DateTimeFormat.ShortDatePattern);
-        }
+        public abstract string GetDateMask();
 
         /// <summary>
         /// Gets the input mask of a short time.
         /// </summary>
-        public virtual string GetTimeMask()
-        {
-            return Utils.DateTimeUtility.MakeTimeMask(Culture.DateTimeFormat.ShortTimePattern);
-        }
+        public abstract string GetTimeMask();
 
         /// <summary>
         /// Gets the input mask of a short date and time.
         /// </summary>
-        public virtual string GetDateTimeMask()
-        {
-            return Utils.DateTimeUtility.MakeDateTimeMask(DateTimePattern(Culture));
-        }
+        public abstract string GetDateTimeMask();
 
         /// <summary>
         /// Converts a short date of the current culture to the target locale and calendar type
-        /// (LFSO names such as "gregorian" or "hebrew"). Text that does not parse is returned as is.
+        /// (repository names such as "gregorian" or "hebrew").
         /// </summary>
-        public virtual string ConvertDateString(string date, string targetCalendarType, string targetLocaleName, string targetTimeZoneId)
-        {
-            return ConvertTo(date, targetCalendarType, targetLocaleName, targetTimeZoneId, "d");
-        }
+        public abstract string ConvertDateString(string date, string targetCalendarType, string targetLocaleName, string targetTimeZoneId);
 
         /// <summary>
         /// Converts a short date and time of the current culture to the target locale and calendar type.
         /// </summary>
-        public virtual string ConvertDateTimeString(string dateTime, string targetCalendarType, string targetLocaleName, string targetTimeZoneId)
-        {
-            return ConvertTo(dateTime, targetCalendarType, targetLocaleName, targetTimeZoneId, "g");
-        }
+        public abstract string ConvertDateTimeString(string dateTime, string targetCalendarType, string targetLocaleName, string targetTimeZoneId);
 
         /// <summary>
         /// Converts a short time of the current culture to the target locale and calendar type.
         /// </summary>
-        public virtual string ConvertTimeString(string time, string targetCalendarType, string targetLocaleName, string targetTimeZoneId)
-        {
-            return ConvertTo(time, targetCalendarType, targetLocaleName, targetTimeZoneId, "t");
-        }
+        public abstract string ConvertTimeString(string time, string targetCalendarType, string targetLocaleName, string targetTimeZoneId);
 
         /// <summary>
-        /// True when the current culture, calendar type and local time zone are the ones given
-        /// (compared without case).
+        /// True when the current culture, calendar type and time zone are the ones given.
         /// </summary>
-        public virtual bool IsSameCalendar(string localeName, string calendarType, string timeZoneId)
-        {
-            return string.Compare(CultureInfo.CurrentCulture.Name, localeName, true) == 0 &&
-                string.Compare(GetLFSOCalendarName(GetCurrentCalendarType()), calendarType, true) == 0 &&
-                string.Compare(TimeZoneInfo.Local.Id, timeZoneId, true) == 0;
-        }
-
-        private static string DateTimePattern(CultureInfo culture)
-        {
-            return culture.DateTimeFormat.ShortDatePattern + " " + culture.DateTimeFormat.ShortTimePattern;
-        }
-
-        private string ConvertTo(string value, string calendarType, string localeName, string timeZoneId, string format)
-        {
-            DateTime parsed;
-            if (IsSameCalendar(localeName, calendarType, timeZoneId) ||
-                !Utils.DateTimeUtility.TryParse(value, CultureInfo.CurrentCulture, DateTimeStyles.None, out parsed))
-            {
-                return value;
-            }
-
-            try
-            {
-                CultureInfo target = (CultureInfo)CultureInfo.GetCultureInfo(localeName ?? string.Empty).Clone();
-                foreach (SupportedCalendars type in Enum.GetValues(typeof(SupportedCalendars)))
-                {
-                    if (string.Compare(GetLFSOCalendarName(type), calendarType, true) == 0)
-                    {
-                        target.DateTimeFormat.Calendar = GetCalendar(type);
-                        break;
-                    }
-                }
-                return parsed.ToString(format, target);
-            }
-            catch (ArgumentException)
-            {
-                // An unknown locale, or a calendar the locale does not offer, leaves the text as is.
-                return value;
-            }
-        }
+        public abstract bool IsSameCalendar(string localeName, string calendarType, string timeZoneId);
 
         #region events
         /// <summary>

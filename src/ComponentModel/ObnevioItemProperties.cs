@@ -299,7 +299,7 @@ namespace Obnevio.BatchProcessor.ComponentModel
         /// </remarks>
         public override int GetHashCode()
         {
-            return (name == null ? 0 : name.GetHashCode()) ^ id;
+            return base.GetHashCode();
         }
         #region constants
 

@@ -169,7 +169,7 @@ namespace Obnevio.BatchProcessor.UI
                 // Errors are shown, not rethrown, so leaving the server box never throws.
                 // lastSelectedServer is already updated, so leaving again with the same server
                 // does not retry.
-                BaseProject.ShowErrorMessage(ER.NewException(ER.CannotGetRepositoryList, ex, ex.Message));
+                BaseProject.ShowErrorMessage(ER.NewException(ERCodes.CANNOT_GET_REPOSITORY_LIST, ex));
             }
         }
 
@@ -233,24 +233,24 @@ namespace Obnevio.BatchProcessor.UI
             }
             catch (LFSOException lfsex)
             {
-                System.Exception ex = ER.NewException(ER.ConnectionValidationError, lfsex, lfsex.Message);
+                System.Exception ex = ER.NewException(ERCodes.CANNOT_ESTABLISH_SESSION, lfsex, lfsex.Message);
                 RtlMessageBox.ShowError(this, ex.Message, ProductName);
                 BaseProject.ShowErrorMessage(ex);
                 this.HasBeenValidated = false;
             }
             catch (Win32Exception win32ex)
             {
-                // The max-sessions code and every other Win32 error are reported as a failed
-                // validation with the exception text.
+                // Only the max-sessions code gets its own error code. Every other Win32 error is
+                // reported as CANNOT_ESTABLISH_SESSION with the exception text.
                 if (win32ex.ErrorCode == HRESULT_MAX_SESSIONS_REACHED)
                 {
-                    System.Exception ex = ER.NewException(ER.ConnectionValidationError, win32ex, win32ex.Message);
+                    System.Exception ex = ER.NewException(ERCodes.CANNOT_ESTABLISH_NEW_SESSION, win32ex);
                     RtlMessageBox.ShowError(this, ex.Message, ProductName);
                     BaseProject.ShowErrorMessage(ex);
                 }
                 else
                 {
-                    System.Exception ex = ER.NewException(ER.ConnectionValidationError, win32ex, win32ex.Message);
+                    System.Exception ex = ER.NewException(ERCodes.CANNOT_ESTABLISH_SESSION, win32ex, win32ex.Message);
                     RtlMessageBox.ShowError(this, ex.Message, ProductName);
                     BaseProject.ShowErrorMessage(ex);
                 }
@@ -259,7 +259,7 @@ namespace Obnevio.BatchProcessor.UI
             catch (System.Exception ex)
             {
                 this.HasBeenValidated = false;
-                System.Exception ex2 = ER.NewException(ER.ConnectionValidationError, ex, ex.Message);
+                System.Exception ex2 = ER.NewException(ERCodes.CANNOT_ESTABLISH_SESSION, ex, ex.Message);
                 RtlMessageBox.ShowError(this, ex2.Message, ProductName);
                 BaseProject.ShowErrorMessage(ex2);
             }

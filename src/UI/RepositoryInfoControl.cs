@@ -265,7 +265,7 @@ public partial class RepositoryInfoControl : UserControl
 		}
 		catch (Exception ex)
 		{
-			Project.BaseProject.ShowErrorMessage(ER.NewException(ER.CannotGetRepositoryList, ex, ex.Message));
+			Project.BaseProject.ShowErrorMessage(ER.NewException(ERROR.ERR_FAIL, ex));
 		}
 
 		// Runs after a failure too, so the list still gets a selection and a height.
@@ -330,27 +330,27 @@ public partial class RepositoryInfoControl : UserControl
 		}
 		catch (LFSOException ex)
 		{
-			Exception lfEx = ER.NewException(ER.ConnectionValidationError, ex, ex.Message);
+			Exception lfEx = ER.NewException(ERROR.ERR_FAIL_LOGIN, ex, ex.Message);
 			errorDetails = lfEx.Message;
 		}
 		catch (System.ComponentModel.Win32Exception ex)
 		{
-			// Only this error code (the server cannot be reached) is shown with the message alone.
-			// Other Win32 errors are shown as login failures with the full exception text.
+			// Only this error code is reported as a failure to reach the server. Other Win32
+			// errors are shown as login failures with the full exception text.
 			if (ex.ErrorCode == -2147467259)
 			{
-				Exception ex2 = ER.NewException(ER.ConnectionValidationError, ex, ex.Message);
+				Exception ex2 = ER.NewException(ERROR.ERR_CANNOT_CONNECT_TO_SERVER, ex);
 				errorDetails = ex2.Message;
 			}
 			else
 			{
-				Exception ex2 = ER.NewException(ER.ConnectionValidationError, ex, ex.Message);
+				Exception ex2 = ER.NewException(ERROR.ERR_FAIL_LOGIN, ex, ex.Message);
 				errorDetails = ex2.ToString();
 			}
 		}
 		catch (Exception ex)
 		{
-			Exception ex2 = ER.NewException(ER.ConnectionValidationError, ex, ex.Message);
+			Exception ex2 = ER.NewException(ERROR.ERR_FAIL_LOGIN, ex, ex.Message);
 			errorDetails = ex2.ToString();
 		}
 

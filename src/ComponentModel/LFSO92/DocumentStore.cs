@@ -286,7 +286,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
             bool fExisting = true;
 
             // Each stage runs at most twice. After one successful reconnect the stage is retried;
-            // a second failure or a cancelled login propagates.
+            // a second failure, a cancelled login or any other error propagates.
             do
             {
                 try
@@ -328,13 +328,6 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
                 }
                 catch (Exception ex)
                 {
-                    // An error that is not about the connection, such as an unknown volume, is
-                    // reported in the result like those of the stages below.
-                    if (GetErrorType(ex) == ConnectionErrorType.Other)
-                    {
-                        result.Errors.Add(ex);
-                        return result;
-                    }
                     if (!retry)
                     {
                         if (TryReconnect(ex))
