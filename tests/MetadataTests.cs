@@ -85,7 +85,7 @@ public class MetadataTests : IDisposable
             Assert.Equal(18, provider.Fields.Count());
             Assert.Equal(new[] { "Original", "Invoice" }, provider.LinkTypes.Select(l => l.SourceName));
             Assert.Equal(new[] { "APPROVED", "REJECTED" }, provider.Stamps.Select(s => s.Name));
-            Assert.NotEmpty(provider.RetrieveFullStamp("REJECTED").ImageBytes);
+            Assert.Equal(System.Drawing.Color.FromArgb(200, 0, 0).ToArgb(), provider.RetrieveFullStamp("REJECTED").CreateBitmap().GetPixel(0, 0).ToArgb());
             Assert.Equal("APPROVED", provider.RetrieveFullStamp(1).Name);
             Assert.Equal("Demo", provider.RepositoryName);
 
