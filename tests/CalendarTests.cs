@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Threading;
 using Obnevio.BatchProcessor.ComponentModel;
+using Obnevio.BatchProcessor.ComponentModel.LFSO92;
 using Obnevio.Project;
 using Xunit;
 
@@ -43,6 +44,11 @@ public class CalendarTests : IDisposable
         calendar.SetCurrentCalendarType(LfCalendar.SupportedCalendars.Persian);
         Assert.Equal("Persian", changedTo);
         Assert.IsType<PersianCalendar>(calendar.CurrentCalendar);
+
+        var lfso = new Lfso90Calendar("en-US", null);
+        Assert.Equal("12/25/1402", lfso.ConvertDateString("3/15/2024", "persian", "en-US", null));
+        Assert.Equal("9/6/1445", lfso.ConvertDateString("3/15/2024", "islamic-civil", "en-US", null));
+        Assert.Equal("3/15/2567 2:05 PM", lfso.ConvertDateTimeString("3/15/2024 2:05 PM", "buddhist", "en-US", null));
     }
 
     [Theory]

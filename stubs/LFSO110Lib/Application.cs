@@ -8,6 +8,7 @@ namespace LFSO110Lib
     using System.Globalization;
     using System.Linq;
     using System.Runtime.InteropServices;
+    using System.Text.RegularExpressions;
 
     public class LFCollectionClass : ILFCollection
     {
@@ -351,6 +352,7 @@ namespace LFSO110Lib
         private readonly string timeZoneId;
         private string calendarType;
         private DateTimeFormatInfo format;
+        private Calendar ownCalendar;
         private bool directionMark;
 
         internal LFLocaleClass(string localeName, string timeZoneId)
@@ -374,7 +376,8 @@ namespace LFSO110Lib
 
         /// <summary>
         /// Setting it formats with that calendar; when the culture does not offer it, the calendar's home
-        /// culture is used with this culture's patterns.
+        /// culture is used with this culture's patterns and AM/PM designators; when that does not offer it
+        /// either, Format writes the calendar's own year, month and day into this culture's patterns.
         /// </summary>
         public string CalendarType
         {
@@ -386,6 +389,7 @@ namespace LFSO110Lib
                     throw LfError.Cr(LfError.InvalidOperation, "Unsupported calendar type: " + value);
                 Calendar calendar = NewCalendar(type);
                 var dtf = (DateTimeFormatInfo)culture.DateTimeFormat.Clone();
+                ownCalendar = null;
                 try
                 {
                     dtf.Calendar = calendar;
@@ -393,11 +397,21 @@ namespace LFSO110Lib
                 catch (ArgumentOutOfRangeException)
                 {
                     var other = (DateTimeFormatInfo)CultureInfo.GetCultureInfo(CalendarCultures[type]).DateTimeFormat.Clone();
-                    other.Calendar = calendar;
+                    try
+                    {
+                        other.Calendar = calendar;
+                    }
+                    catch (ArgumentOutOfRangeException)
+                    {
+                        other = (DateTimeFormatInfo)dtf.Clone();
+                        ownCalendar = calendar;
+                    }
                     other.ShortDatePattern = dtf.ShortDatePattern;
                     other.ShortTimePattern = dtf.ShortTimePattern;
                     other.DateSeparator = dtf.DateSeparator;
                     other.TimeSeparator = dtf.TimeSeparator;
+                    other.AMDesignator = dtf.AMDesignator;
+                    other.PMDesignator = dtf.PMDesignator;
                     dtf = other;
                 }
                 format = dtf;
@@ -410,7 +424,10 @@ namespace LFSO110Lib
             if (value == null)
                 return string.Empty;
             DateTime date = Convert.ToDateTime(value, CultureInfo.InvariantCulture);
-            string text = date.ToString(get_Pattern(fmt), format);
+            string pattern = get_Pattern(fmt);
+            if (ownCalendar != null)
+                pattern = Regex.Replace(pattern, "'[^']*'|y+|M+|d+", m => Part(m.Value, date));
+            string text = date.ToString(pattern, format);
             return directionMark && culture.TextInfo.IsRightToLeft ? "\u200F" + text : text;
         }
 
@@ -422,6 +439,18 @@ namespace LFSO110Lib
                 case Locale_Format.LF_LCF_SHORT_TIME: return format.ShortTimePattern;
                 default: return format.ShortDatePattern + " " + format.ShortTimePattern;
             }
+        }
+
+        // A year, month or day token of a pattern as the own calendar's number, quoted; quoted text and
+        // weekday names stay as they are.
+        private string Part(string token, DateTime date)
+        {
+            if (token[0] == '\'' || token.StartsWith("ddd"))
+                return token;
+            int value = token[0] == 'y' ? ownCalendar.GetYear(date) : token[0] == 'M' ? ownCalendar.GetMonth(date) : ownCalendar.GetDayOfMonth(date);
+            if (token[0] == 'y' && token.Length < 3)
+                value %= 100;
+            return "'" + value.ToString(new string('0', token[0] == 'y' ? token.Length : Math.Min(token.Length, 2))) + "'";
         }
 
         private static Calendar NewCalendar(string type)
