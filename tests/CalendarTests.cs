@@ -9,7 +9,7 @@ using Xunit;
 public class CalendarTests : IDisposable
 {
     // A calendar that writes a Gregorian date as month/day/year of the target calendar.
-    class NumericCalendar : Obnevio.BatchProcessor.ComponentModel.LFSO92.Lfso90Calendar
+    class NumericCalendar : Lfso90Calendar
     {
         public override string ConvertDateString(string value, Calendar from, Calendar to)
         {
