@@ -205,6 +205,7 @@ public class ScreenTests : IDisposable
             password.Text = "bad";
             Find<Button>(control, "btnValidate").PerformClick();
             Assert.Equal("Validation failed.", result.Text);
+            Assert.False(control.ValidateUser());
             Assert.True(Find<Control>(control, "ValidationDetails").Visible);
             var target = new ConnectionProfile();
             control.SetConnectionProfile(target);

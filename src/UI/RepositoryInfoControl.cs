@@ -96,7 +96,7 @@ public partial class RepositoryInfoControl : UserControl
 	public bool ValidateUser()
 	{
 
-        return true;
+		return Validate();
 	}
 
 	public void LoadFromProfile(ConnectionProfile profile, bool bNew)
