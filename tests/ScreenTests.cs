@@ -199,6 +199,8 @@ public class ScreenTests : IDisposable
             Find<Button>(control, "btnValidate").PerformClick();
             Label result = Find<Label>(control, "ValidationResult");
             Assert.Equal("Connection validated successfully.", result.Text);
+            Size text = TextRenderer.MeasureText(result.Text, result.Font);
+            Assert.True(result.Width >= text.Width && result.Height >= text.Height, result.Size + " for one line of " + text);
 
             TextBox password = Find<TextBox>(control, "tbPassword");
             Raise(password, "OnKeyDown", new KeyEventArgs(Keys.B));
