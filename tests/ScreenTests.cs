@@ -253,6 +253,9 @@ public class ScreenTests : IDisposable
             WaitFor(() => loaded.Count == 4);
 
             Assert.Equal(@"\Scans", Choosing(@"\Scans", () => control.ShowLFFolderBrowser(@"\", control)));
+
+            control.InitializeWithProfile(null, false);                 // no profile: the login panel alone
+            Assert.False(Find<LfLinkLabel>(control, "uxRefresh").Visible);
         }
     }
 

@@ -430,6 +430,7 @@ namespace Obnevio.BatchProcessor.UI
     private void UpdateControls()
     {
       this.uxSummaryContainer.Visible = currentProfile != null;
+      this.uxRefresh.Visible = currentProfile != null;
 
       // With no profile the container fills the whole control from the top. Otherwise it starts
       // just below the change-profile link, including both margins.
