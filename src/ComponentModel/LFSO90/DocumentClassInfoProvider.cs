@@ -115,10 +115,9 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO90
                 }
                 return new UpdateResult<VolumeProperties>(volume, updateResult, retriveProperties);
             }
-            catch(COMException) { /* not found */ }
+            catch(COMException e) { storedException = storedException ?? e; }
 
-            // The result depends only on the by-id error. When the id was -1, storedException is
-            // null, so a failed name lookup ends in the error result below with a null exception.
+            // The result depends on the by-id error, or on the by-name error when the id was -1.
             if (storedException is COMException lfe && LFSOException.IsLFSOException(lfe))
             {
                 errorCode = new LFSOException(lfe).ErrorCode;
@@ -192,7 +191,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO90
                 }
                 return new UpdateResult<TemplateProperties>(template, updateResult, retriveProperties);
             }
-            catch(COMException) { /* not found */ }
+            catch(COMException e) { storedException = storedException ?? e; }
 
             if (storedException is COMException lfe && LFSOException.IsLFSOException(lfe))
             {
@@ -545,7 +544,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO90
                     // The volume and template results only add to properties. Their errors and
                     // change flags do not reach result.
                     var volumeResult = UpdateEntryVolume(entry, lfEntry, type);
-                    properties |= volumeResult.Properties;
+                    properties |= volumeResult?.Properties ?? UpdateProperties.None;
                     properties |= UpdateProperties.Volume;
                 }
 
@@ -666,7 +665,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO90
 
         /// <summary>
         /// Documents report their own volume, and every other type reports the folder's default
-        /// volume. A type mismatch gives null, which the caller dereferences.
+        /// volume. A type mismatch gives null, which adds no properties.
         /// </summary>
         private static UpdateResult<VolumeProperties> UpdateEntryVolume(EntryProperties entry, ILFEntry lfEntry, EntryType entryType)
         {
@@ -743,7 +742,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO90
             ILFDatabase lFDatabase = internalConnection.Repository;
             error = null;
             // The path lookup runs only if the id was -1 or the id lookup failed. Its error, if
-            // any, replaces the id error.
+            // any, replaces the id error; when it finds the entry, no error is reported.
             if (entry.Id != -1)
             {
                 try
@@ -764,6 +763,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO90
                 try
                 {
                     lfEntry = (ILFEntry)lFDatabase.GetEntryByPath(entry.Path);
+                    error = null;
                     if (lfEntry.IsShortcut)
                     {
                         lfEntry = ResolveShortcut(lfEntry);

@@ -928,7 +928,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO90
                                 }
                             }
 
-                            if (hasGeoDataAbility)
+                            if (!hasGeoDataAbility)
                             {
                                 break;
                             }

@@ -56,9 +56,8 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO90
                 else
                 {
                     // Strips the database name and the separator after it, e.g. "Repo\A\B" becomes
-                    // "A\B", because the lookup expects a path relative to the database. This
-                    // assumes a separator follows the name.
-                    if (path.StartsWith(database.Name))
+                    // "A\B", because the lookup expects a path relative to the database.
+                    if (path.StartsWith(database.Name + Separator))
                         path = path.Remove(0, database.Name.Length + 1);
                     entry = (ILFEntry)database.GetEntryByPath(path);
                 }
@@ -136,7 +135,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO90
             path = NormalizePath(path);
             // The path is made absolute with the database name so that the recursion on the parent
             // ends at the database name, which resolves to the root folder.
-            if (!path.StartsWith(database.Name))
+            if (path != database.Name && !path.StartsWith(database.Name + Separator))
                 path = string.Format("{0}{1}{2}", database.Name, Separator, path);
             entry = GetEntryByPath(connection, path, false);
             if (entry != null)
@@ -176,6 +175,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO90
             {
                 LFFolder lfFolder = (LFFolder)CreateNewEntry(Entry_Type.ET_FOLDER);
                 (lfFolder as ILFFolder).Create(lastPath, parentFolder as LFFolder, true/*autoname*/);
+                (lfFolder as ILFFolder).UnlockObject();
                 return lfFolder;
             }
             else
@@ -213,7 +213,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO90
                 return path; // Provided path was simple...
             }
             // With a trailing separator the search moves to the previous one, so "A\B\" yields
-            // "B\" before trimming.
+            // "B\" before trimming, and the trim drops that separator.
             if (slash == (path.Length - 1))
             { // The slash was the last character in the chain
                 slash = path.LastIndexOf(Separator, slash - 1);
@@ -231,7 +231,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO90
             }
             else {
                 // Otherwise return the string (remove any errant whitespace)
-                return folderName.Trim();
+                return folderName.TrimEnd(Separator).Trim();
             }
         }
 
@@ -273,9 +273,8 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO90
         {
             if (database == null)
                 throw ER.NewArgumentNullException("database");
-            // The exception built here is never thrown, so a non-positive id reaches GetEntryByID.
             if (entryId <= 0)
-                ER.NewArgumentOutOfRangeException("entryId", entryId, Properties.Resources.EntryIdOutOfRange);
+                throw ER.NewArgumentOutOfRangeException("entryId", entryId, Properties.Resources.EntryIdOutOfRange);
 
             entry = null;
             try
@@ -438,7 +437,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO90
                 ILFFolder newFolder = (ILFFolder)CreateNewEntry(Entry_Type.ET_FOLDER);
                 newFolder.Create(name, iLFFolder as LFFolder, autoRename);
 
-                // The created folder is unlocked here; CreatePath does not do this.
+                // The created folder is unlocked here, as in CreatePath.
                 newFolder.UnlockObject();
 
                 // remove the path lock
