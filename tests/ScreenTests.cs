@@ -212,6 +212,13 @@ public class ScreenTests : IDisposable
             var target = new ConnectionProfile();
             control.SetConnectionProfile(target);
             Assert.Equal(new[] { "localhost", "Demo", "scanner", "bad" }, new[] { target.Server, target.Repository, target.User, target.Password });
+
+            // Reloading a profile lists its repository once; a null profile drops the stored password.
+            control.LoadFromProfile(new ConnectionProfile("P", "localhost", "Demo", "scanner", "scan", false), false);
+            Assert.Single(Find<ComboBox>(control, "cbRepository").Items.Cast<string>(), r => r == "Demo");
+            control.LoadFromProfile(null, false);
+            control.SetConnectionProfile(target);
+            Assert.Equal("", target.Password);
         }
     }
 

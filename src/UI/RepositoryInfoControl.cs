@@ -108,11 +108,15 @@ public partial class RepositoryInfoControl : UserControl
 			tbUser.Text = string.Empty;
 			tbPassword.Text = string.Empty;
 			hasPasswordBeenModified = false;
+			userPassword = null;
 			return;
 		}
 
 		cbServer.Text = profile.Server;
-		cbRepository.Items.Add(profile.Repository);
+		if (!cbRepository.Items.Contains(profile.Repository))
+		{
+			cbRepository.Items.Add(profile.Repository);
+		}
 		cbRepository.Text = profile.Repository;
 		tbUser.Text = profile.User;
 		tbPassword.Text = string.IsNullOrEmpty(profile.User) ? string.Empty : profile.Password;
@@ -337,7 +341,7 @@ public partial class RepositoryInfoControl : UserControl
 		{
 			// Only this error code is reported as a failure to reach the server. Other Win32
 			// errors are shown as login failures with the full exception text.
-			if (ex.ErrorCode == -2147467259)
+			if (ex.NativeErrorCode == -2147467259)
 			{
 				Exception ex2 = ER.NewException(ERROR.ERR_CANNOT_CONNECT_TO_SERVER, ex);
 				errorDetails = ex2.Message;
