@@ -171,6 +171,13 @@ namespace Obnevio.BatchProcessor.UI
                 this.components.Dispose();
             }
 
+            // The image is the dialog's own copy (see ConstraintImage); the picture box does not
+            // dispose it.
+            if (disposing && this.uxDialogImage.Image != null)
+            {
+                this.uxDialogImage.Image.Dispose();
+            }
+
             base.Dispose(disposing);
         }
 

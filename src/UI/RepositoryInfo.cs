@@ -242,7 +242,7 @@ namespace Obnevio.BatchProcessor.UI
             {
                 // Only the max-sessions code gets its own error code. Every other Win32 error is
                 // reported as CANNOT_ESTABLISH_SESSION with the exception text.
-                if (win32ex.ErrorCode == HRESULT_MAX_SESSIONS_REACHED)
+                if (win32ex.NativeErrorCode == HRESULT_MAX_SESSIONS_REACHED)
                 {
                     System.Exception ex = ER.NewException(ERCodes.CANNOT_ESTABLISH_NEW_SESSION, win32ex);
                     RtlMessageBox.ShowError(this, ex.Message, ProductName);
