@@ -67,14 +67,6 @@ namespace Obnevio.BatchProcessor
 
         private void Save()
         {
-            try
-            {
-                // The file is deleted before rewriting, and any failure here is swallowed. If the
-                // delete fails, whatever SaveAs does with an existing file decides the outcome.
-                File.Delete(file);
-            }
-            catch { }
-
             IBPXMLMarkup xml = new BPXMLMarkup();
             xml.WriteStartElement("Annotations","");
             xml.WriteAttribute("Version", Convert.ToString(ANN_FILE_VERSION));
@@ -88,7 +80,16 @@ namespace Obnevio.BatchProcessor
                 }
             }
             xml.WriteEndElement();
-            xml.SaveAs(file);
+            // The new file is written beside the old one, which is replaced only once that write
+            // succeeded, so a failed save keeps the old annotations. A failure to delete the old
+            // file is swallowed; the move then fails and reports it.
+            xml.SaveAs(file + ".tmp");
+            try
+            {
+                File.Delete(file);
+            }
+            catch { }
+            File.Move(file + ".tmp", file);
         }
 
         public void Open()

@@ -14,6 +14,7 @@ public class AnnotationTests : IDisposable
     public void Dispose()
     {
         File.Delete(file);
+        File.Delete(file + ".tmp");
     }
 
     [Fact]
@@ -63,6 +64,12 @@ public class AnnotationTests : IDisposable
         Assert.Same(read[5], st);
         Assert.Equal("Paid", st.CommonStampData.Name);
         Assert.Equal(new byte[] { 9, 8 }, st.Data);
+
+        // A save that fails keeps the file as it was.
+        var failing = new AnnotationSerializer(file);
+        failing.AddAnnotations(new Annotation[] { new StickyNoteAnnotation { Text = "bell\a" } });
+        Assert.ThrowsAny<ArgumentException>(() => failing.Close());
+        Assert.Equal(6, new AnnotationSerializer(file).Annotations.Count);
     }
 
     [Fact]
