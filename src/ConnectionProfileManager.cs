@@ -264,9 +264,12 @@ namespace Obnevio.BatchProcessor
         public void Save()
         {
             // The user file is written first. If the system file then fails, the user changes are
-            // already saved and their pending lists cleared.
+            // already saved and their pending lists cleared. The system file is written only when
+            // a system profile was added, updated or removed, so saving personal profiles needs no
+            // write access to the common folder.
             this.WriteUserProfiles();
-            this.WriteSystemProfiles();
+            if (this.addedSystemProfile.Count + this.changedSystemProfile.Count + this.deletedSystemProfile.Count > 0)
+                this.WriteSystemProfiles();
         }
 
         /// <summary>
@@ -276,7 +279,8 @@ namespace Obnevio.BatchProcessor
         /// </summary>
         public List<ConnectionProfile> SystemProfiles
         {
-            // Returns the live list, so a caller's edits go straight into what Save writes.
+            // Returns the live list, so a caller's edits go straight into what Save writes once a
+            // system profile is added, updated or removed.
             get
             {
                 return this.systemProfiles;
@@ -437,6 +441,7 @@ namespace Obnevio.BatchProcessor
         public void RemoveSystemProfile(ConnectionProfile profile)
         {
             this.RemoveProfile(profile, this.addedSystemProfile, this.systemProfiles);
+            this.deletedSystemProfile.Add(profile);
         }
 
         private void RemoveProfile(ConnectionProfile profile, IList<ConnectionProfile> added, IList<ConnectionProfile> existing)

@@ -51,8 +51,13 @@ public class ProfileTests
         manager.AddUserProfile(new ConnectionProfile(name, "localhost", "Demo", "scanner", "S3cret!", false) { UseSSL = true, RequireLogin = true });
         manager.AddUserProfile(new ConnectionProfile(Environment.UserName + "__@Old", "localhost", "Demo"));
         Assert.False(manager.ValidateUserName(name));
+        string system = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + SR.CPFolderPath + SR.CPFilename;
+        if (File.Exists(system))
+            File.SetLastWriteTimeUtc(system, new DateTime(2000, 1, 1));
+        DateTime systemWritten = File.GetLastWriteTimeUtc(system);
         manager.Save();
         Assert.DoesNotContain("S3cret!", File.ReadAllText(file));
+        Assert.Equal(systemWritten, File.GetLastWriteTimeUtc(system));   // no system profile changed
 
         var reloaded = new ConnectionProfileManager();
         ConnectionProfile main = reloaded.FindProfile(name);
