@@ -106,10 +106,8 @@ namespace Obnevio.BatchProcessor
       this.repository = repository;
       this.server = server;
       this.user = user;
-      // A null password makes later reads of Password, or comparing another instance against this
-      // one, depend on null handling. Assign(ConnectionInfo) skips copying when the source
-      // password is null.
-      this.password = null; // do not allow to fill in the password - using a unique CTOR
+      // The password is left empty, as Assign(server, repository) leaves it.
+      this.password.Value = String.Empty; // do not allow to fill in the password - using a unique CTOR
 
       if (!String.IsNullOrEmpty(this.user))
       {
@@ -194,8 +192,6 @@ namespace Obnevio.BatchProcessor
       this.repository = repository;
       this.server = server;
       this.user = String.Empty;
-      // Throws if password was set to null, for example by the three-argument constructor, because
-      // .Value is used on it.
       this.password.Value = String.Empty; // do not allow to fill in the password - using a unique CTOR
     }
 

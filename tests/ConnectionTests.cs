@@ -118,6 +118,7 @@ public class ConnectionTests : IDisposable
         Assert.True(ConnectionManager.Clone(pooled.InstanceId, copy));
         Assert.Equal("scanner", copy.User);
         Assert.False(ConnectionManager.Clone(Guid.NewGuid(), copy));
+        Assert.Equal(0, new ConnectionInfo("localhost", "Demo", "admin").CompareTo(new ConnectionInfo("localhost", "Demo", "admin", "", false)));
 
         // Released sessions are ended by the cleanup once idle; sessions in use stay.
         idle.Close();
