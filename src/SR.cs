@@ -83,7 +83,7 @@ namespace Obnevio.BatchProcessor
     internal const String Restricted = "Restricted";
     internal const String ListValues = "ListValues";
     internal const String ListValue = "ListValue";
-    internal const String XML_EncNS = "http://www.w3/.org/2001/04/xmlenc#";
+    internal const String XML_EncNS = "http://www.w3.org/2001/04/xmlenc#";
     internal const String XML_EncType = "http://www.w3.org/2001/04/xmlenc#Element";
     internal const String EncryptedData = "EncryptedData";
     internal const String CipherData = "CipherData";
