@@ -139,9 +139,12 @@ namespace Obnevio.BatchProcessor
     public static List<ConnectionStatusData> RetrieveConnectionStatus(bool pingServer)
     {
       List<ConnectionStatusData> result = new List<ConnectionStatusData>();
-      // Takes a snapshot of the keys so the loop can go on while cleanup removes guids. A guid
-      // removed after the snapshot is skipped because the lookup then fails.
-      foreach (Guid id in new List<Guid>(cache.Keys))
+      // Takes a snapshot of the keys, under the reader lock, so the loop can go on while cleanup
+      // removes guids. A guid removed after the snapshot is skipped because the lookup then fails.
+      cacheLock.AcquireReaderLock(-1);
+      List<Guid> ids = new List<Guid>(cache.Keys);
+      cacheLock.ReleaseReaderLock();
+      foreach (Guid id in ids)
       {
         List<ComponentModel.ConnectionCacheItem> instanceCache = null;
         if (TryGetInstanceCache(id, out instanceCache))
@@ -400,7 +403,9 @@ namespace Obnevio.BatchProcessor
       {
         lock (destroyThreadLock)
         {
+          cacheLock.AcquireReaderLock(-1);
           List<Guid> cacheIds = new List<Guid>(cache.Keys);
+          cacheLock.ReleaseReaderLock();
 
           for (int i = 0; i < cacheIds.Count; i++)
           {

@@ -117,19 +117,21 @@ namespace Obnevio.BatchProcessor
             //wasn't there originally.
             foreach (ConnectionProfile added in Added)
             {
+                bool stored = false;
                 foreach (ConnectionProfile exist in existing)
                 {
                     if (exist.ProfileName == added.ProfileName)
                     {
-                        // An added profile whose name is already stored is also queued as a
-                        // change, so the stored entry takes its values below. The added instance
-                        // is appended either way.
+                        // An added profile whose name is already stored is queued as a change
+                        // instead, so the stored entry takes its values below.
                         Changed.Add(added);
+                        stored = true;
                         break;
                     }
                 }
 
-                existing.Add(added);
+                if (!stored)
+                    existing.Add(added);
             }
 
             foreach (ConnectionProfile changedprofile in Changed)

@@ -296,7 +296,7 @@ namespace Obnevio.BatchProcessor
 
         internal static Exception NewArgumentNullException(string param)
         {
-            return new ArgumentNullException(ER.FormatErrorMessage((int)ErrorType.Argument, (int)ER.ArgumentNull, param));
+            return new ArgumentNullException(param, ER.FormatErrorMessage((int)ErrorType.Argument, (int)ER.ArgumentNull, param));
         }
 
         internal static Exception NewNotSupportedException()

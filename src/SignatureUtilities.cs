@@ -51,9 +51,9 @@ namespace Obnevio.BatchProcessor
                 string ext = Path.GetExtension(fileName).ToLower();
 
                 //Retrieve Content Type Value from registry:
-                RegistryKey regKey = Registry.ClassesRoot.OpenSubKey(ext);
-                if (regKey != null && regKey.GetValue("Content Type") != null)
-                    mimeType = regKey.GetValue("Content Type").ToString();
+                using (RegistryKey regKey = Registry.ClassesRoot.OpenSubKey(ext))
+                    if (regKey != null && regKey.GetValue("Content Type") != null)
+                        mimeType = regKey.GetValue("Content Type").ToString();
             }
             catch (Exception)
             {
