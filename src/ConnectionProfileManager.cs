@@ -117,19 +117,21 @@ namespace Obnevio.BatchProcessor
             //wasn't there originally.
             foreach (ConnectionProfile added in Added)
             {
+                bool stored = false;
                 foreach (ConnectionProfile exist in existing)
                 {
                     if (exist.ProfileName == added.ProfileName)
                     {
-                        // An added profile whose name is already stored is also queued as a
-                        // change, so the stored entry takes its values below. The added instance
-                        // is appended either way.
+                        // An added profile whose name is already stored is queued as a change
+                        // instead, so the stored entry takes its values below.
                         Changed.Add(added);
+                        stored = true;
                         break;
                     }
                 }
 
-                existing.Add(added);
+                if (!stored)
+                    existing.Add(added);
             }
 
             foreach (ConnectionProfile changedprofile in Changed)
@@ -264,9 +266,12 @@ namespace Obnevio.BatchProcessor
         public void Save()
         {
             // The user file is written first. If the system file then fails, the user changes are
-            // already saved and their pending lists cleared.
+            // already saved and their pending lists cleared. The system file is written only when
+            // a system profile was added, updated or removed, so saving personal profiles needs no
+            // write access to the common folder.
             this.WriteUserProfiles();
-            this.WriteSystemProfiles();
+            if (this.addedSystemProfile.Count + this.changedSystemProfile.Count + this.deletedSystemProfile.Count > 0)
+                this.WriteSystemProfiles();
         }
 
         /// <summary>
@@ -276,7 +281,8 @@ namespace Obnevio.BatchProcessor
         /// </summary>
         public List<ConnectionProfile> SystemProfiles
         {
-            // Returns the live list, so a caller's edits go straight into what Save writes.
+            // Returns the live list, so a caller's edits go straight into what Save writes once a
+            // system profile is added, updated or removed.
             get
             {
                 return this.systemProfiles;
@@ -437,6 +443,7 @@ namespace Obnevio.BatchProcessor
         public void RemoveSystemProfile(ConnectionProfile profile)
         {
             this.RemoveProfile(profile, this.addedSystemProfile, this.systemProfiles);
+            this.deletedSystemProfile.Add(profile);
         }
 
         private void RemoveProfile(ConnectionProfile profile, IList<ConnectionProfile> added, IList<ConnectionProfile> existing)
