@@ -81,6 +81,7 @@ public class RepositoryInfoTests : IDisposable
         Assert.Equal("APPROVED", copy.RequestLongTermStamp(1).Name);
         Assert.Equal(3, copy.Tags.Count());
         Assert.Equal(0, copy.Providers);
+        Assert.Equal("REJECTED", copy.RequestLongTermStamp(new StampProperties(2, "REJECTED"), true).Name);
 
         // The repository's template has one field the archive lacks: it comes back orphaned.
         copy.GetTemplate("Invoice").Fields.RemoveAt(0);
@@ -89,6 +90,13 @@ public class RepositoryInfoTests : IDisposable
         Assert.False(copy.RestoreFromArchive(current, out orphans));
         Assert.Equal("Invoice Number", orphans.Single().Name);
         Assert.Equal(9, current.Count);
+
+        // A migrated archived template without fields or original item is found and completed.
+        copy.GetTemplate("Invoice").Fields.Clear();
+        copy.GetTemplate("Invoice").IsMigrated = true;
+        Assert.False(copy.RestoreFromArchive(current, out orphans));
+        Assert.Empty(orphans);
+        Assert.Equal(10, current.Count);
 
         copy.TrackUnusedItems();
         copy.NotifyItemIsInUse(copy.GetTemplate("Invoice"));

@@ -597,8 +597,12 @@ namespace Obnevio.BatchProcessor.ComponentModel {
                         }
                     }
                 }
-                return requestedStamp;
-            }else if (loadFromProviderIfNotFound) {
+                // A stamp the cache lacks is loaded from the provider when that was asked for.
+                if (requestedStamp != null || !loadFromProviderIfNotFound) {
+                    return requestedStamp;
+                }
+            }
+            if (loadFromProviderIfNotFound) {
                 using(IRepositoryInfoProvider provider = CreateProvider()) {
                     StampProperties loadedStamp = provider.RetrieveFullStamp(stamp.Id);
                     // Falls back to a lookup by name when the id is no longer found.
@@ -606,8 +610,8 @@ namespace Obnevio.BatchProcessor.ComponentModel {
                         loadedStamp = provider.RetrieveFullStamp(stamp.Name);
                     }
                     if(loadedStamp != null) {
-                        // Storing the stamp creates the cache and raises Modified, so later
-                        // requests take the cache path.
+                        // Storing the stamp adds it to the cache, creating the cache if needed, and
+                        // raises Modified, so later requests find it there.
                         AddLongTermStamp(loadedStamp);
                     }
                     return loadedStamp;
@@ -639,8 +643,12 @@ namespace Obnevio.BatchProcessor.ComponentModel {
             foreach (var archivedTemplate in LongTermTemplates) {
                 if (archivedTemplate.Id == template.Id) {
                     // A template with the same id is never archived twice. Only its default field
-                    // name is refreshed, even if the name or fields differ.
+                    // name is refreshed, even if the name or fields differ; an archived template
+                    // that has no fields yet takes the given one's.
                     archivedTemplate.DefaultFieldName = template.DefaultFieldName;
+                    if (!archivedTemplate.IsInitialized && template.IsInitialized) {
+                        archivedTemplate.AssignFields(template);
+                    }
                     return;
                 }
             }
@@ -1139,6 +1147,10 @@ namespace Obnevio.BatchProcessor.ComponentModel {
                 // id.
                 if (HasMigrationOccurred(archivedTemplate)) {
                     migrationOccurredAlready = true; //will need to do one last search because templates are migrated more recently
+                    // Without an original item only the last search can match it.
+                    if (archivedTemplate.OriginalItem == null) {
+                        continue;
+                    }
                     if (string.Equals(templateToFind.Name, archivedTemplate.OriginalItem.Name, StringComparison.InvariantCultureIgnoreCase)) {
                         return archivedTemplate;
                     }else if (templateToFind.OriginalItem != null && string.Equals(templateToFind.OriginalItem.Name, archivedTemplate.OriginalItem.Name, StringComparison.InvariantCultureIgnoreCase) && templateToFind.Id == archivedTemplate.Id) {//this means we've already searched the archive for a restored template and found it
@@ -1156,8 +1168,8 @@ namespace Obnevio.BatchProcessor.ComponentModel {
 
                     if (result != null) {
                         // An incomplete match is completed from the repository. ArchiveTemplate
-                        // finds the same id already archived and only updates the default field
-                        // name there.
+                        // finds the same id already archived and gives it the fields and the
+                        // default field name.
                         if (!result.IsInitialized && !result.IsEmptyTemplate) {
                             try {//update the archived template so it's complete
                                 ArchiveTemplate(GetTemplateWithFields(result, true));
