@@ -73,6 +73,12 @@ public class MetadataXmlTests
         Assert.Equal("call first", doc.TagValues["Urgent"]);
         Assert.Equal(new object[] { "12.50", "3.10" }, doc.FieldValues["Amount"]);
         Assert.Equal(new byte[] { 1, 2, 3 }, doc.FieldValues["Scan"][0]);
+        var text = new StringWriter();
+        using (XmlWriter writer = XmlWriter.Create(text))
+            doc.FieldValues.WriteXml(writer, null);
+        var values = new FieldValueStore();
+        values.ReadXml(Reader(text.ToString()), new Version(1, 0), null);
+        Assert.Equal(new byte[] { 1, 2, 3 }, values["Scan"][0]);
         Assert.Equal("Approved", doc.Signature.Reason);
         Assert.Equal(new byte[] { 1, 2 }, doc.Signature.Image);
         Assert.Equal("image/png", doc.Signature.ImageMimeType);
@@ -111,6 +117,7 @@ public class MetadataXmlTests
         }
 
         Assert.Equal("Invoice", read.Name);
+        Assert.Contains(read, new System.Collections.Generic.HashSet<ObnevioItemProperties> { template });
         Assert.Equal(template.TimeStamp.ToOADate(), read.TimeStamp.ToOADate());
         Assert.Equal(12, read.Id);
         Assert.Equal(new[] { "Amount", "State" }, read.Fields.Select(f => f.Name));

@@ -299,7 +299,8 @@ namespace Obnevio.BatchProcessor.ComponentModel
         /// </remarks>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Built from the name and id that Equals compares, so equal items hash alike.
+            return (name == null ? 0 : name.GetHashCode()) ^ id;
         }
         #region constants
 

@@ -672,6 +672,7 @@ namespace Obnevio.BatchProcessor.ComponentModel
             cloned.isParentFormField = this.isParentFormField;
             cloned.isRestricted = this.isRestricted;
             cloned.groupId = this.groupId;
+            cloned.groupName = this.groupName;
             cloned.Rank = this.Rank;
             // The clone shares the same ParentFormFieldIds set, so a change made through either
             // field shows in both.
@@ -1057,8 +1058,18 @@ namespace Obnevio.BatchProcessor.ComponentModel
                 writer.WriteAttributeString("Name", kv.Key);
                 foreach (Object value in kv.Value)
                 {
-                    // Each value is written as its ToString text.
-                    writer.WriteElementString("Value", value.ToString());
+                    // A binary value is written as base64 with its Bytes count, the form ReadXml
+                    // reads back; any other value as its ToString text.
+                    byte[] bytes = value as byte[];
+                    if (bytes != null)
+                    {
+                        writer.WriteStartElement("Value");
+                        writer.WriteAttributeString("Bytes", bytes.Length.ToString());
+                        writer.WriteBase64(bytes, 0, bytes.Length);
+                        writer.WriteEndElement();
+                    }
+                    else
+                        writer.WriteElementString("Value", value.ToString());
                 }
                 writer.WriteEndElement();
             }
