@@ -93,13 +93,10 @@ namespace Obnevio.BatchProcessor.ComponentModel
                 return null;
             }
 
-            using (MemoryStream stream = new MemoryStream(ImageBytes))
-            {
-				// The stream is disposed when the using block ends, while the returned Bitmap may
-				// still rely on it, so callers that draw or save later depend on how
-				// Image.FromStream keeps its source.
-				return (Bitmap)Image.FromStream(stream);
-			}
+            // The Bitmap needs its source stream for its whole lifetime, so the stream is left
+            // open; a MemoryStream holds nothing else to release.
+            MemoryStream stream = new MemoryStream(ImageBytes);
+            return (Bitmap)Image.FromStream(stream);
         }
 
         /// <summary>

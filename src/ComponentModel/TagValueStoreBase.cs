@@ -94,9 +94,8 @@ namespace Obnevio.BatchProcessor.ComponentModel
         /// comment may be blank, and this will return false and yet the tag would be assigned.</remarks>
         public virtual bool IsTagAssigned(TagProperties tagToCheck)
         {
-            // This is true for any non-null comment, including a blank one, because only null is
-            // checked.
-            return (this[tagToCheck] != null);
+            // A null or blank comment counts as not assigned.
+            return !String.IsNullOrEmpty(this[tagToCheck]);
         }
 
         /// <summary>
@@ -108,7 +107,7 @@ namespace Obnevio.BatchProcessor.ComponentModel
         /// comment may be blank, and this will return false and yet the tag would be assigned.</remarks>
         public virtual bool IsTagAssigned(string tagName)
         {
-            return (this.GetTagComment(tagName) != null);
+            return !String.IsNullOrEmpty(this.GetTagComment(tagName));
         }
 
         /// <summary>
@@ -120,7 +119,7 @@ namespace Obnevio.BatchProcessor.ComponentModel
         /// comment may be blank, and this will return false and yet the tag would be assigned.</remarks>
         public virtual bool IsTagAssigned(int tagId)
         {
-            return (this.GetTagComment(tagId) != null);
+            return !String.IsNullOrEmpty(this.GetTagComment(tagId));
         }
 
         public virtual void RemoveTag(string tagName)
@@ -282,11 +281,12 @@ namespace Obnevio.BatchProcessor.ComponentModel
 
         public virtual void ReadXml(XmlReader reader, Version version, IServiceProvider provider)
         {
-            // A self-closing TagValues element is skipped here, and the next node is then checked
-            // again for TagValues or Tag.
+            // A self-closing TagValues element empties the store and is stepped over.
             if (reader.Name == "TagValues" && reader.IsEmptyElement)
             {
+                this.InternalStore.Clear();
                 reader.Read();
+                return;
             }
 
             // The store is cleared only when the reader is on TagValues or Tag, and a bare Tag
