@@ -27,8 +27,9 @@ public class AnnotationTests : IDisposable
         var freehand = new VectorAnnotation();
         freehand.Points.Add(new Point(1, 2));
         freehand.Points.Add(new Point(30, 40));
-        var attachment = new AttachmentAnnotation { X = 3, Y = 4, Filename = "a.txt", MimeType = "text/plain", Data = new byte[] { 1, 2, 3 } };
+        var attachment = new AttachmentAnnotation { X = 3, Y = 4, Filename = "a.txt", MimeType = "text/plain", Data = new byte[] { 1, 2, 3 }, Icon = new byte[] { 4, 5, 6 } };
         var textbox = new TextboxAnnotation(new Rectangle(50, 60, 200, 40)) { Text = "Approved" };
+        textbox.ObnevioData = new LfAnnotationData { Id = 8, Comment = "seen" };
         var stamp = new StampAnnotation { Rectangle = new Rectangle(5, 5, 50, 20), Data = new byte[] { 9, 8 } };
         stamp.CommonStampData = new LfCommonStampData { Id = 3, Name = "Paid" };
 
@@ -57,8 +58,16 @@ public class AnnotationTests : IDisposable
         Assert.Equal(freehand.Points, ((VectorAnnotation)read[2]).Points);
         Assert.Equal(new byte[] { 1, 2, 3 }, ((AttachmentAnnotation)read[3]).Data);
         Assert.Equal("a.txt", ((AttachmentAnnotation)read[3]).Filename);
+        Assert.Equal(new byte[] { 4, 5, 6 }, ((AttachmentAnnotation)read[3]).Icon);
+        var markup = new BPINTERFACES81Lib.BPXMLMarkup();
+        markup.OpenFile(file);
+        do markup.FindElement("Annotation"); while (markup.ReadAttribute("Filename") == null);
+        var fromMarkup = new AttachmentAnnotation();
+        fromMarkup.Load(markup);
+        Assert.Equal(new byte[] { 4, 5, 6 }, fromMarkup.Icon);
         Assert.Equal("Approved", ((TextboxAnnotation)read[4]).Text);
         Assert.Equal(new Rectangle(50, 60, 200, 40), ((TextboxAnnotation)read[4]).Rectangle);
+        Assert.Equal("seen", read[4].ObnevioData.Comment);
         var st = Assert.Single(stampsNeedingImage);
         Assert.Same(read[5], st);
         Assert.Equal("Paid", st.CommonStampData.Name);

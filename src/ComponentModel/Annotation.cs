@@ -201,8 +201,11 @@ namespace Obnevio.BatchProcessor.ComponentModel
             {
                 LoadProperties(reader);
 
-                // Skips forward to the LfData child, stopping early at the next Annotation node so
-                // one annotation's data is not taken by another.
+                // Steps into the Annotation element when still on its start tag, then skips forward
+                // to the LfData child, stopping early at the next Annotation node so one annotation's
+                // data is not taken by another.
+                if (reader.LocalName == "Annotation" && reader.NodeType == XmlNodeType.Element && !reader.IsEmptyElement)
+                    reader.Read();
                 while (!reader.EOF && (reader.LocalName != "LfData" && reader.LocalName != "Annotation"))
                 {
                     reader.Read();

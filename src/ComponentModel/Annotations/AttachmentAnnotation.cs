@@ -75,9 +75,9 @@ namespace Obnevio.BatchProcessor.ComponentModel.Annotations
             {
                 string input = reader.ReadElementContentAsString();
                 // Keeps text only up to the last '=' padding and drops anything after it; text
-                // with no '=' becomes empty, which decodes to an empty icon.
+                // with no '=' (no padding) is kept whole.
                 int num = input.LastIndexOf("=");
-                string s = input.Substring(0, num + 1);
+                string s = num < 0 ? input : input.Substring(0, num + 1);
                 try
                 {
                     this.Icon = Convert.FromBase64String(s);
@@ -115,7 +115,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.Annotations
             {
                 string input = reader.ReadData();
                 int num = input.LastIndexOf("=");
-                string s = input.Substring(0, num + 1);
+                string s = num < 0 ? input : input.Substring(0, num + 1);
                 try
                 {
                     this.Icon = Convert.FromBase64String(s);
