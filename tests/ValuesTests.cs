@@ -37,6 +37,9 @@ public class ValuesTests
         Assert.Equal(new object[] { "12.50" }, copy["Amount"]);
         Assert.Equal(new object[] { "1", "2" }, copy["Pages"]);
         Assert.Throws<InvalidCastException>(() => store.SetDefaultValue("Ids", new[] { 1, 2 }));
+        store["Region"] = new object[] { "East", null };
+        Assert.False(FieldValueUtility.SetChildData(store, new[] { "East", "West" }, new FieldProperties { Name = "Region" }, 1));
+        Assert.Equal(new object[] { "East", null }, store["Region"]);
 
         var urgent = TagProperties.Create(1, "Urgent", null, false, null);
         Assert.True(TagValueUtility.CheckIfTagValueDiffers(new TagValue(urgent, true, "call"), new TagValue(urgent, true, "mail")));
@@ -109,6 +112,28 @@ public class ValuesTests
         var read = new FieldVerificationMap();
         read.ReadXml("Amount", reader, new Version(1, 0), null);
         Assert.True(read.HasVerificationMark("Amount", "ocr"));
+        Assert.True(FieldVerificationManager.IsRegistered(null));
+
+        // Indented marks read with whitespace kept; a copy keeps its marks apart from the original's.
+        map.SetVerificationMark("Amount", "check", "", FieldVerificationStatus.Unverified);
+        text = new StringWriter();
+        using (XmlWriter writer = XmlWriter.Create(text, new XmlWriterSettings { OmitXmlDeclaration = true, Indent = true }))
+            map.WriteXml("Amount", writer, null);
+        reader = XmlReader.Create(new StringReader(text.ToString()));
+        reader.MoveToContent();
+        var indented = new FieldVerificationMap();
+        indented.ReadXml("Amount", reader, new Version(1, 0), null);
+        Assert.True(indented.HasVerificationMark("Amount", "ocr") && indented.HasVerificationMark("Amount", "check"));
+        var copy = new FieldVerificationMap(map);
+        copy.SetVerificationMark("Amount", "ocr", null, FieldVerificationStatus.Verified);
+        Assert.True(map.HasVerificationMark("Amount", "ocr"));
+
+        // An empty FieldDesign, as written when nothing is set, clears what an earlier read set.
+        var design = new FieldDesign { Rank = 2, Required = true, CustomMask = "[0-9]+" };
+        reader = XmlReader.Create(new StringReader("<FieldDesign/>"));
+        reader.MoveToContent();
+        design.ReadXml(reader, new Version(1, 0), null);
+        Assert.Equal(new object[] { null, null, null }, new object[] { design.Rank, design.Required, design.CustomMask });
 
         // Marks of a verifier that is gone no longer count.
         FieldVerificationManager.UnregisterIntsance("ocr");

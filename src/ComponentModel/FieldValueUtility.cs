@@ -215,7 +215,7 @@ namespace Obnevio.BatchProcessor.ComponentModel
                     if (rValue.Count > index)
                     {
                         object oValue = rValue[index];
-                        if (!formFieldData.Contains(oValue.ToString()))
+                        if (oValue != null && !formFieldData.Contains(oValue.ToString()))
                         {
                             fieldData[fieldProp.Name] = null;
                         }

@@ -166,7 +166,13 @@ namespace Obnevio.BatchProcessor.ComponentModel.Design
             if (!(reader.Name == "FieldDesign"))
                 return;
             if (reader.IsEmptyElement)
+            {
+                // An empty element sets nothing, so Rank, Required and the mask are reset.
+                this.rank = new int?();
+                this.required = new bool?();
+                this.customMask = this.customMaskError = (string)null;
                 reader.Read();
+            }
             else
             {
                 reader.Read();

@@ -45,7 +45,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.Design
         public static bool IsRegistered(string verificationKey)
         {
             WeakReference reference = null;
-            if (verificationMap != null && verificationMap.TryGetValue(verificationKey, out reference))
+            if (verificationMap != null && verificationKey != null && verificationMap.TryGetValue(verificationKey, out reference))
             {
                 // A key whose object has been collected counts as unregistered.
                 return (reference != null && reference.IsAlive);

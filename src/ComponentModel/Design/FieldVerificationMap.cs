@@ -72,13 +72,16 @@ namespace Obnevio.BatchProcessor.ComponentModel.Design
         public virtual void RemoveField(string fieldName) => this.InternalStore.Remove(fieldName);
 
         /// <summary>
-        /// Copies only fields with marks, sharing the mark map objects rather than copying them;
-        /// Add throws if a field is already present.
+        /// Copies only fields with marks, each into a mark map of its own, so later changes on one
+        /// map leave the other alone; Add throws if a field is already present.
         /// </summary>
         public virtual void Assign(FieldVerificationMap copy)
         {
             foreach (string unverifiedField in copy.UnverifiedFields)
-                this.InternalStore.Add(unverifiedField, copy.InternalStore[unverifiedField]);
+            {
+                this.InternalStore.Add(unverifiedField, new FieldVerificationMarkMap());
+                this.Assign(unverifiedField, copy.InternalStore[unverifiedField]);
+            }
         }
 
         public bool IsFieldVerified(string fieldName)

@@ -50,14 +50,17 @@ namespace Obnevio.BatchProcessor.ComponentModel.Design
             else
             {
                 // Each FieldVerificationMark constructor reads its element and advances; the loop
-                // ends when the closing ValidationMarks tag is reached.
+                // ends when the closing ValidationMarks tag is reached. Whitespace between the marks
+                // is passed over.
                 reader.Read();
+                reader.MoveToContent();
                 // A non-empty element is assumed to hold at least one mark, since the body runs
                 // before the name check.
                 do
                 {
                     FieldVerificationMark mark = new FieldVerificationMark(reader, version, provider);
                     this.AddMark(mark);
+                    reader.MoveToContent();
                 }
                 while (reader.Name != "ValidationMarks");
                 reader.ReadEndElement();
