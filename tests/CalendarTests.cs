@@ -36,8 +36,8 @@ public class CalendarTests : IDisposable
         var calendar = new NumericCalendar();
         Assert.Equal("03/15/2567", calendar.ConvertDateString("3/15/2024", LfCalendar.SupportedCalendars.Default, LfCalendar.SupportedCalendars.ThaiBuddist));
         Assert.Equal("Thai Buddhist", calendar.GetCalendarName(LfCalendar.SupportedCalendars.ThaiBuddist));
-        Assert.True(calendar.IsCalendarAvailable(LfCalendar.SupportedCalendars.Julian));
-        Assert.False(calendar.IsCalendarAvailable(LfCalendar.SupportedCalendars.Hijri));
+        Assert.True(calendar.IsCalendarAvailable(LfCalendar.SupportedCalendars.Hijri) && calendar.IsCalendarAvailable(LfCalendar.SupportedCalendars.Default));
+        Assert.False(calendar.IsCalendarAvailable(LfCalendar.SupportedCalendars.Julian));
 
         string changedTo = null;
         calendar.CalendarChanged += (sender, e) => changedTo = e.NewValue;

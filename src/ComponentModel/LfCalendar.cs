@@ -202,83 +202,84 @@ namespace Obnevio.BatchProcessor.ComponentModel
             /// Default Calendar - GregorianCalendar
             /// </summary>
             [DisplayName("Default")]
-            [Browsable(false)]
             Default,
             /// <summary>
             /// Gregorian Calendar 
             /// </summary>
             [DisplayName("Gregorian")]
-            [Browsable(false)]
             Gregorian = Default,
             /// <summary>
             /// Hijri Calendar
             /// </summary>
             [DisplayName("Hijri")]
-            [Browsable(false)]
             Hijri,
             /// <summary>
             /// UmAlQura Calendar
             /// </summary>
             [DisplayName("UmAlQura")]
-            [Browsable(false)]
             UmAlQura,
             /// <summary>
             /// Julian Calendar not supported
             /// </summary>
             [DisplayName("Julian")]
+            [Browsable(false)]
             Julian,
             /// <summary>
             /// Hebrew Calendar
             /// </summary>
             [DisplayName("Hebrew")]
-            [Browsable(false)]
             Hebrew,
             /// <summary>
             /// Japanese Calendar not supported
             /// </summary>
             [DisplayName("Japanese")]
+            [Browsable(false)]
             Japanese,
             /// <summary>
             /// Korean Calendar not supported
             /// </summary>
             [DisplayName("Korean")]
+            [Browsable(false)]
             Korean,
             /// <summary>
             /// Persian Calendar not supported
             /// </summary>
             [DisplayName("Persian")]
+            [Browsable(false)]
             Persian,
             /// <summary>
             /// Taiwan Calendar
             /// </summary>
             [DisplayName("Taiwan")]
-            [Browsable(false)]
             Taiwan,
             /// <summary>
             /// ThaiBuddist Calendar
             /// </summary>
             [DisplayName("Thai Buddhist")]
-            [Browsable(false)]
             ThaiBuddist,
             /// <summary>
             /// Japanese Lunisolar Calendar not supported
             /// </summary>
             [DisplayName("Japanese LuniSolar")]
+            [Browsable(false)]
             JapaneseLuniSolar,
             /// <summary>
             /// Korean Lunisolar Calendar not supported
             /// </summary>
             [DisplayName("Korean LuniSolar")]
+            [Browsable(false)]
             KoreanLuniSolar,
             /// <summary>
             /// Taiwan Lunisolar Calendar not supported
             /// </summary>
             [DisplayName("Taiwan LuniSolar")]
+            [Browsable(false)]
             TaiwanLuniSolar,
             /// <summary>
             /// Chinese Lunisolar Calendar not supported
             /// </summary>
             [DisplayName("Chinese Lunisolar")]
+            [Browsable(false)]
             ChineseLuniSolar,
             /// <summary>
             /// The calendar value was not found in the default set of supported calendar.
