@@ -6,6 +6,7 @@ using Obnevio.BatchProcessor;
 using Obnevio.BatchProcessor.ComponentModel;
 using Obnevio.BatchProcessor.ComponentModel.Annotations;
 using Xunit;
+using L92 = Obnevio.BatchProcessor.ComponentModel.LFSO92;
 
 public class AnnotationTests : IDisposable
 {
@@ -14,6 +15,7 @@ public class AnnotationTests : IDisposable
     public void Dispose()
     {
         File.Delete(file);
+        File.Delete(file + ".tmp");
     }
 
     [Fact]
@@ -78,6 +80,16 @@ public class AnnotationTests : IDisposable
     {
         File.WriteAllText(file, "<Annotations><Annotation Type='note'/></Annotations>");
         Assert.Throws<FormatException>(() => new AnnotationSerializer(file));
+    }
+
+    [Fact]
+    public void FailedSaveKeepsTheAnnotationFile()
+    {
+        File.WriteAllText(file, "<Annotations Version='8000'><Annotation Type='8' Text='kept'><LfData IsNil='1'/></Annotation></Annotations>");
+        var notes = new L92.AnnotationUtility(file);
+        notes.AddAnnotations(new System.Collections.Generic.List<L92.Annotation> { new L92.StickyNoteAnnotation { Text = "page\fbreak" } });
+        Assert.ThrowsAny<ArgumentException>(() => notes.Close());
+        Assert.Equal("kept", Assert.IsType<L92.StickyNoteAnnotation>(Assert.Single(new L92.AnnotationUtility(file).Annotations)).Text);
     }
 
     [Fact]

@@ -198,6 +198,12 @@ public class ConnectionTests : IDisposable
         Assert.True(ConnectionManager.Validate(new ConnectionInfo("localhost", "Demo", "admin", "admin", false), progress.Add));
         Assert.Equal(new[] { 0, 25, 50, 75, 100 }, progress);
 
+        // With TLS set, the password goes over a secure session.
+        bool secure = false;
+        Assert.True(ConnectionManager.Validate(new ConnectionInfo("localhost", "Demo", "admin", "admin", false) { UseSSL = true },
+            p => secure |= p == 75 && LfStore.Sessions.Values.Any(s => s.ApplicationName == "Obnevio Workflow Login Validation" && s.Secure)));
+        Assert.True(secure);
+
         var e = Assert.Throws<LFSOException>(() => ConnectionManager.Validate(new ConnectionInfo("localhost", "Demo", "admin", "wrong", false), null));
         Assert.Equal(9010, e.ErrorCode);
         Assert.Equal("Invalid user name or password. [9010]", e.Message);

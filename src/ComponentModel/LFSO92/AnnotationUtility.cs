@@ -123,9 +123,8 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
         private void Save()
         {
             int i;
-            // The file is deleted before the new content is written. If writing fails, the old
-            // annotations are gone.
-            File.Delete(file);
+            // The new content is written beside the file first and replaces it only once complete,
+            // so a failed save keeps the old annotations.
             IBPXMLMarkup writer = new BPXMLMarkup();
             writer.WriteStartElement("Annotations", "");
             writer.WriteAttribute("Version", Convert.ToString(ANN_FILE_VERSION));
@@ -135,7 +134,9 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
             }
 
             writer.WriteEndElement();
-            writer.SaveAs(file);
+            writer.SaveAs(file + ".tmp");
+            File.Delete(file);
+            File.Move(file + ".tmp", file);
         }
 
         public void AddAnnotations(List<Annotation> newAnnotations)

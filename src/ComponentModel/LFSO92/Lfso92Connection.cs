@@ -446,7 +446,8 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
             try
             {
                 if (callback != null) callback(0);
-                ILFServer server = new LFApplicationClass().GetServerByName(info.Server);
+                ILFApplication app = new LFApplicationClass();
+                ILFServer server = (!info.UseSSL) ? app.GetServerByName(info.Server) : app.GetSSLServerByName(info.Server);
 
                 if (callback != null) callback(25);
                 ILFDatabase database = server.GetDatabaseByName(info.Repository);
@@ -454,6 +455,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
                 if (callback != null) callback(50);
                 ILFConnection conn = new LFConnectionClass();
                 conn.Shared = true;
+                conn.Secure = info.UseSSL;
                 // A separate shared session under its own application name, terminated right after
                 // login so that it does not stay in the pool.
                 conn.ApplicationName = "Obnevio Workflow Login Validation";
