@@ -244,6 +244,11 @@ public class StoreTests : IDisposable, IDocumentStoreEvents
                 session.Terminate();
             Assert.True(own.CreateDocument(Invoice("After", top), null, new CreateDocumentOptions(), true, null).Success);
         }
+        // A refused create (9013) logs in again too; the retry creates anew and reports the refusal.
+        var reader = new ConnectionInfo("localhost", "Demo", "reader", "read", false);
+        reader.SetInstanceId(Guid.NewGuid());
+        using (IDocumentStore refused = new Lfs80ConnectionFactory().CreateDocumentStore(reader))
+            Assert.Equal("Access denied: \\Archive", Assert.Single(refused.CreateDocument(Invoice("Refused", "\\Archive"), null, new CreateDocumentOptions(), true, null).Errors).Message);
     }
 
     [Fact]

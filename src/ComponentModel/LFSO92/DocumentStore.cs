@@ -16,7 +16,8 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
         private Lfso92Connection internalConnection = null;
         /// <summary>
         /// Each managed thread ID maps to one LFSOCache and so to one connection. GetCache relies
-        /// on GetConnection having filled the entry for the calling thread.
+        /// on GetConnection having filled the entry for the calling thread. Threads share it, so it
+        /// is read and written under a lock on itself.
         /// </summary>
         private Dictionary<int, LFSOCache> lfsoCache = new Dictionary<int, LFSOCache>();
         private ConnectionInfo connectionInfo;
@@ -40,8 +41,9 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
             catch (Exception ex)
             {
                 // A login or connection error prompts the user to log in again. TryReconnect
-                // rethrows any other error.
-                TryReconnect(ex);
+                // rethrows any other error, and a cancelled login rethrows this one.
+                if (!TryReconnect(ex))
+                    throw;
             }
         }
 
@@ -63,7 +65,8 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
             {
                 // The given repository name is used only when reading the connection failed.
                 repositoryName = repository;
-                TryReconnect(ex);
+                if (!TryReconnect(ex))
+                    throw;
             }
         }
 
@@ -72,6 +75,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
         /// </summary>
         public void Dispose()
         {
+            ClearCache();
             internalConnection = null;
         }
 
@@ -80,33 +84,39 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
             // This throws KeyNotFoundException unless GetConnection has already run on this
             // thread.
             int threadId = Thread.CurrentThread.ManagedThreadId;
-            return lfsoCache[threadId];
+            lock (lfsoCache)
+            {
+                return lfsoCache[threadId];
+            }
         }
 
         private ILFConnection GetConnection()
         {
             int threadId = Thread.CurrentThread.ManagedThreadId;
-            if (!lfsoCache.ContainsKey(threadId))
+            lock (lfsoCache)
             {
-                // Without a serialized session, a new connection is opened from a copy of the
-                // connection info with its own new instance ID.
-                if (serializedConnectionStream == null)
+                if (!lfsoCache.ContainsKey(threadId))
                 {
-                    ConnectionInfo newConnectionInfo = (ConnectionInfo) this.connectionInfo.Clone();
-                    newConnectionInfo.SetInstanceId(Guid.NewGuid());
-                    Lfso92Connection newConn = new Lfso92Connection(newConnectionInfo);
-                    lfsoCache[threadId] = new LFSOCache(newConn);
+                    // Without a serialized session, a new connection is opened from a copy of the
+                    // connection info with its own new instance ID.
+                    if (serializedConnectionStream == null)
+                    {
+                        ConnectionInfo newConnectionInfo = (ConnectionInfo) this.connectionInfo.Clone();
+                        newConnectionInfo.SetInstanceId(Guid.NewGuid());
+                        Lfso92Connection newConn = new Lfso92Connection(newConnectionInfo);
+                        lfsoCache[threadId] = new LFSOCache(newConn);
+                    }
+                    else
+                    {
+                        // Otherwise this thread's connection is cloned from the serialized session of
+                        // the main connection.
+                        ILFConnection newConn = Activator.CreateInstance(typeof(LFConnectionClass)) as ILFConnection;
+                        newConn.CloneFromSerializedConnection(serializedConnectionStream);
+                        lfsoCache[threadId] = new LFSOCache(newConn);
+                    }
                 }
-                else
-                {
-                    // Otherwise this thread's connection is cloned from the serialized session of
-                    // the main connection.
-                    ILFConnection newConn = Activator.CreateInstance(typeof(LFConnectionClass)) as ILFConnection;
-                    newConn.CloneFromSerializedConnection(serializedConnectionStream);
-                    lfsoCache[threadId] = new LFSOCache(newConn);
-                }
+                return lfsoCache[threadId].GetConnection();
             }
-            return lfsoCache[threadId].GetConnection();
         }
 
         private ILFFolder CreateParentFolder(ILFDatabase db, ILFFolder root, string strPath)
@@ -210,15 +220,18 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
         {
             // Connections are disposed before the map is cleared. Later calls on any thread open a
             // new connection.
-            foreach (LFSOCache cache in lfsoCache.Values)
+            lock (lfsoCache)
             {
-                var disposableConn = cache.GetConnection() as IDisposable;
-                if (disposableConn != null)
+                foreach (LFSOCache cache in lfsoCache.Values)
                 {
-                    disposableConn.Dispose();
+                    var disposableConn = cache.GetConnection() as IDisposable;
+                    if (disposableConn != null)
+                    {
+                        disposableConn.Dispose();
+                    }
                 }
+                lfsoCache.Clear();
             }
-            lfsoCache.Clear();
         }
 
         /// <summary>
@@ -388,6 +401,9 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
                                 connection = GetConnection();
                                 cache = GetCache();
                                 db = connection.Database;
+                                // The instance made on the failed attempt was never created, so
+                                // the retry makes a new one.
+                                ldoc = null;
                             }
                             else
                             {
