@@ -268,6 +268,13 @@ public class StoreTests : IDisposable, IDocumentStoreEvents
         Assert.True(store.CreateDocument(new DocumentProperties { Name = "Doc (2)" }, folder.Item, new CreateDocumentOptions(), true, null).Success);
         Assert.Equal("Doc (3)", store.SuggestName(folder.Item, "Doc"));
         Assert.Equal("Doc", store.SuggestName(new FolderProperties { Name = top + "\\New" }, "Doc"));
+        // A relative path whose first folder begins with the repository's name is not cut.
+        string demo = "Demo " + Guid.NewGuid().ToString("N");
+        Assert.True(store.CreateFolder(new FolderProperties { Name = "\\" + demo + "\\Doc" }, new CreateFolderOptions()).Success);
+        Assert.Equal("Doc (2)", store.SuggestName(new FolderProperties { Name = demo }, "Doc"));
+        // The path lookup that is told to throw on a missing entry throws.
+        var connection = new Obnevio.BatchProcessor.ComponentModel.LFSO92.Lfso92Connection(Info);
+        Assert.ThrowsAny<System.Runtime.InteropServices.COMException>(() => Obnevio.BatchProcessor.ComponentModel.LFSO92.EntryHelper.GetEntryByPath(connection, top + "\\Missing"));
 
         Assert.False(store.CreateFolder(new FolderProperties { Name = top + "\\A\\B\\Doc" }, new CreateFolderOptions()).Success);
         Assert.Equal(top + "\\A\\B\\Doc (3)", store.CreateFolder(new FolderProperties { Name = top + "\\A\\B\\Doc" }, new CreateFolderOptions { AutoRename = true }).Item.Name);

@@ -46,7 +46,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
         /// </summary>
         /// <param name="connection">Current LFConnection object.</param>
         /// <param name="path">The full path.</param>
-        /// <param name="throwOnNotFound">An entry that is not found yields a null object reference.</param>
+        /// <param name="throwOnNotFound">When false, an entry that is not found yields a null object reference.</param>
         /// <returns>An ILFEntry object.</returns>
         public static ILFEntry GetEntryByPath(Lfso92Connection connection, string path, bool throwOnNotFound)
         {
@@ -64,7 +64,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
                 else
                 {
                     //Chech if the path includes the database name
-                    if (path.StartsWith(database.Name))
+                    if (path.StartsWith(database.Name + Separator))
                     {
                         //Remove the database name and the following '\' 
                         path = path.Remove(0, database.Name.Length + 1);
@@ -80,7 +80,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
                     LFSOException lfsoException = new LFSOException(ce);
                     // Only error 9001 counts as "not found"; any other COM failure, LFSO or not,
                     // is rethrown.
-                    throwException = !(lfsoException.ErrorCode == EntryNotFoundError);
+                    throwException = !(lfsoException.ErrorCode == EntryNotFoundError) || throwOnNotFound;
                     // With throwOnNotFound true a missing entry still rethrows, so null comes back
                     // only when the caller asked for it.
                     if (!throwException && !throwOnNotFound)
@@ -151,7 +151,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
             string last = GetLastPartofPath(path);
             path = NormalizePath(path);
             //If path doesn't include database name, include it
-            if (!path.StartsWith(database.Name))
+            if (path != database.Name && !path.StartsWith(database.Name + Separator))
             {
                 // Qualifies relative paths so the recursion below always walks up through the
                 // database name, e.g. "a\b" becomes "repo\a\b".
@@ -332,9 +332,8 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
 
             if (entryId <= 0)
             {
-                // The exception is created but not thrown, so execution continues with the given
-                // id.
-                ER.NewArgumentOutOfRangeException("entryId", entryId, Resources.EntryIdOutOfRange);
+                // Ids start at 1, so no other id is sent to the server.
+                throw ER.NewArgumentOutOfRangeException("entryId", entryId, Resources.EntryIdOutOfRange);
             }
 
             entry = null;
