@@ -161,7 +161,10 @@ public class StoreTests : IDisposable, IDocumentStoreEvents
         doc.TagValues["Reviewed"] = "ok";
         doc.TagValues["Urgent"] = "";
         doc.PageStore.Add(new LfPage { ImagePath = Image(ImageFormat.Png), TextPath = text, LocationsPath = words, AnnotationPath = notes });
-        doc.PageStore.Add(new LfPage { ImagePath = Image(ImageFormat.Tiff) });
+        // A bitmap and an attachment in the form the storing path writes them.
+        string more = Make("more.ann", p => File.WriteAllText(p, "<Annotations Version='8000'><Annotation Type='11' Right='30' Bottom='40' Rotation='0'><Data>Bwc=</Data>" +
+            "<LfData IsNil='1'/></Annotation><Annotation Type='9' FileName='a.txt'><Icon>BQ==</Icon><Data>AQID</Data><LfData IsNil='1'/></Annotation></Annotations>"));
+        doc.PageStore.Add(new LfPage { ImagePath = Image(ImageFormat.Tiff), AnnotationPath = more });
         X509Certificate2 cert = InstallCertificate(dir);
         try
         {
@@ -186,6 +189,10 @@ public class StoreTests : IDisposable, IDocumentStoreEvents
             Assert.Equal(new[] { "10,20,50,32", "60,20,85,32" }, page.Words.Select(w => string.Join(",", w)));
             Assert.Equal(new[] { typeof(L.LFLinkedAnnotationClass), typeof(L.LFStickyNoteClass), typeof(L.LFTextboxAnnotationClass) }, page.Annotations.Select(a => a.GetType()));
             Assert.Equal((uint)ColorTranslator.ToOle(Color.Red), ((L.LFStickyNoteClass)page.Annotations[1]).Color);
+            List<L.LFAnnotationBase> added = ldoc.Node.Pages[1].Annotations;
+            Assert.Equal(new byte[] { 7, 7 }, ((L.LFBitmapAnnotationClass)added[0]).Bitmap);
+            var attached = (L.LFAttachmentAnnotationClass)added[1];
+            Assert.Equal(new object[] { "a.txt", new byte[] { 5 }, new byte[] { 1, 2, 3 } }, new object[] { attached.Filename, attached.Icon, attached.Content });
             Assert.Equal(cert.Thumbprint, Assert.Single(ldoc.Node.Signatures).Thumbprint);
             Assert.False(ldoc.IsLocked);
         }

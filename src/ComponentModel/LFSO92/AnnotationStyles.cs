@@ -602,8 +602,8 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
 		{
 			Rotation = BPRotation.BPRotationNone;
 
-			// DataLength is not read or written in the XML. It stays 0 after a load unless set
-			// elsewhere, and SaveToLfso copies the bitmap only when it is positive.
+			// DataLength is not written in the XML; a load sets it from the data, and SaveToLfso
+			// copies the bitmap only when it is positive.
 			DataLength = 0;
 
 			Type = BPAnnotationTypeEx.BPAnnotationBitmap;
@@ -649,6 +649,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
                 try
                 {
                     Data = Convert.FromBase64String(str);
+                    DataLength = Data.Length;
                 }
                 catch (FormatException)
                 {
@@ -769,6 +770,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
                 try
                 {
                     Icon = Convert.FromBase64String(base64Icon);
+                    IconLength = Icon.Length;
                 }
                 catch (FormatException)
                 {
@@ -783,6 +785,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
                 try
                 {
                     Data = Convert.FromBase64String(base64Data);
+                    DataLength = Data.Length;
                 }
                 catch (FormatException)
                 {
@@ -799,19 +802,25 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
             if (annotationToSave.MimeType != MimeType)
 				annotationToSave.MimeType = MimeType;
 
-            // The icon is copied only when IconLength is positive, which the XML load never sets.
+            // The icon is copied only when IconLength is positive, as the XML load sets it.
             if (Icon != null && IconLength > 0)
 				annotationToSave.Icon = Icon;
 
 			// The attachment data is streamed in Open, Write, Close order. Open takes DataLength
-			// as the declared size.
+			// as the declared size; without data nothing is written, and Close always runs.
 			LFAttachmentWriteStream objStm = annotationToSave.WriteStream;
 
 			objStm.Open(DataLength);
 
-			objStm.Write(Data);
-
-			objStm.Close();
+			try
+			{
+				if (Data != null)
+					objStm.Write(Data);
+			}
+			finally
+			{
+				objStm.Close();
+			}
 
             if (annotationToSave.Filename != Filename)
 				annotationToSave.Filename = Filename;
