@@ -109,12 +109,17 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
 
                 return new UpdateResult<VolumeProperties>(volume, results, properties);
             }
-            catch (COMException) { }
+            catch (COMException ex)
+            {
+                // Kept when there was no Id lookup, so its failure is not lost.
+                error = error ?? ex;
+            }
 
             COMException exception = (object)error as COMException;
 
-            // Error 9006 from the Id lookup means the volume no longer exists. This is reported as
-            // a result flag rather than a failure, but only when an Id lookup was attempted.
+            // Error 9006 from the Id lookup, or from the name lookup when no Id lookup was made,
+            // means the volume no longer exists. This is reported as a result flag rather than a
+            // failure.
             if ((((exception != null) && LFSOException.IsLFSOException(exception)) && (new LFSOException(exception).ErrorCode == 9006)))
             {
                 results |= UpdateResults.DoesNotExist;
@@ -185,12 +190,17 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
 
                 return new UpdateResult<TemplateProperties>(template, results, properties);
             }
-            catch (COMException) { }
+            catch (COMException ex)
+            {
+                // Kept when there was no Id lookup, so its failure is not lost.
+                error = error ?? ex;
+            }
 
             COMException exception = (object)error as COMException;
 
-            // Error 9015 from the Id lookup is the template-not-found case and is reported as
-            // DoesNotExist rather than as a failure.
+            // Error 9015 from the Id lookup, or from the name lookup when no Id lookup was made,
+            // is the template-not-found case and is reported as DoesNotExist rather than as a
+            // failure.
             if ((((exception != null) && LFSOException.IsLFSOException(exception)) && (new LFSOException(exception).ErrorCode == 9015)))
             {
                 results |= UpdateResults.DoesNotExist;
@@ -838,11 +848,15 @@ namespace Obnevio.BatchProcessor.ComponentModel.LFSO92
 
                 if ((flags & UpdateEntryFlags.Volume) == UpdateEntryFlags.Volume)
                 {
-                    // The volume result's own properties are merged, and Volume is flagged even
+                    // The volume result's own properties are merged when there is one (an entry
+                    // that is neither a document nor a folder has none), and Volume is flagged even
                     // when nothing changed, so callers always see that the volume was refreshed
                     // when requested.
                     var volumeResult = UpdateEntryVolume(entry, lfEntry, updatedEntryType);
-                    properties |= volumeResult.Properties;
+                    if (volumeResult != null)
+                    {
+                        properties |= volumeResult.Properties;
+                    }
                     properties |= UpdateProperties.Volume;
                 }
 
