@@ -151,7 +151,8 @@ public class StoreTests : IDisposable, IDocumentStoreEvents
             highlight.Rectangles.Add(new Rectangle(10, 20, 40, 12));
             var writer = new AnnotationSerializer(p);
             writer.AddAnnotations(new Annotation[]
-                { highlight, new StickyNoteAnnotation { X = 5, Y = 6, Text = "call back", Color = Color.Red }, new VectorAnnotation(), new TextboxAnnotation(new Rectangle(50, 60, 200, 40)) { Text = "Approved" } });
+                { highlight, new StickyNoteAnnotation { X = 5, Y = 6, Text = "call back", Color = Color.Red }, new VectorAnnotation(), new TextboxAnnotation(new Rectangle(50, 60, 200, 40)) { Text = "Approved" },
+                  new BitmapAnnotation { Rectangle = new Rectangle(1, 1, 9, 9), Data = new byte[] { 4 } } });
             writer.Close();
         });
         DocumentProperties doc = Invoice("Invoice", top + "\\Batch");
@@ -187,7 +188,7 @@ public class StoreTests : IDisposable, IDocumentStoreEvents
             Assert.Equal(new byte[] { 0x49, 0x49 }, ldoc.Node.Pages[1].Image.Take(2));
             Assert.Equal("hello scanned world", page.Text);
             Assert.Equal(new[] { "10,20,50,32", "60,20,85,32" }, page.Words.Select(w => string.Join(",", w)));
-            Assert.Equal(new[] { typeof(L.LFLinkedAnnotationClass), typeof(L.LFStickyNoteClass), typeof(L.LFTextboxAnnotationClass) }, page.Annotations.Select(a => a.GetType()));
+            Assert.Equal(new[] { typeof(L.LFLinkedAnnotationClass), typeof(L.LFStickyNoteClass), typeof(L.LFTextboxAnnotationClass), typeof(L.LFBitmapAnnotationClass) }, page.Annotations.Select(a => a.GetType()));
             Assert.Equal((uint)ColorTranslator.ToOle(Color.Red), ((L.LFStickyNoteClass)page.Annotations[1]).Color);
             List<L.LFAnnotationBase> added = ldoc.Node.Pages[1].Annotations;
             Assert.Equal(new byte[] { 7, 7 }, ((L.LFBitmapAnnotationClass)added[0]).Bitmap);

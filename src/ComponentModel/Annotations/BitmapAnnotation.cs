@@ -40,7 +40,7 @@ namespace Obnevio.BatchProcessor.ComponentModel.Annotations
         protected internal override void SaveProperties(IBPXMLMarkup writer)
         {
             base.SaveProperties(writer);
-            writer.WriteAttribute("Rotation", Convert.ToString((object)this.Rotation));
+            writer.WriteAttribute("Rotation", Convert.ToString((int)this.Rotation));
             if (this.Data == null)
             {
                 writer.WriteStartElement("Data", "");
